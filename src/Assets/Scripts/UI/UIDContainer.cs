@@ -1,0 +1,24 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIDContainer : MonoBehaviour
+{
+    private string uId;
+
+    void Awake()
+    {
+        this.UID = ((object)this.gameObject).GetHashCode().ToString();
+    }
+
+    public string UID
+    {
+        get
+        {
+            return uId;
+        }
+        set
+        {
+            this.uId = value;
+        }
+    }
+}

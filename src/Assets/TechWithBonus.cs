@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TechWithBonus : MonoBehaviour
+{
+    public float Bonus;
+}

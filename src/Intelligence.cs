@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class Intelligence : MonoBehaviour 
+{
+	public Intelligence()
+	{
+	}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+/// <summary>
+/// Placeholder for ocean behaviour
+/// </summary>
+public class Ocean {}
