@@ -166,7 +166,7 @@ public class AITrading : AIAbstract
 			if (num > 0f && ToBuyAmount.ContainsKey(resourceByName3) && ToBuyAmount[resourceByName3] > 0f && ToBuy.Contains(resourceByName3))
 			{
 				marketOffer.Seller.UpdateNationalResourceAmount(marketOffer.Offering.ResourceName);
-				if (MarketController.Instance.CanBuy(marketOffer, num, GetNation(), giveFeedback: true, checkSource: true))
+				if (MarketController.Instance.CanBuy(marketOffer, num, GetNation(), updateBuyersRes: true, updateSellersRes: true))
 				{
 					MarketController.Instance.LetBuy(marketOffer, num, GetNation());
 					ToBuyAmount[resourceByName3] -= num;
@@ -179,7 +179,7 @@ public class AITrading : AIAbstract
 					{
 						string text = "We sold " + num.ToString("0.00") + " " + marketOffer.Offering.ResourceName + "\n";
 						text += "for " + num.ToString("0.00") + " " + marketOffer.WannaHave.ResourceName;
-						WorldController.Instance.CreateInfoMessage(text, warning: false, sound: true, GetNation());
+						WorldController.Instance.CreateInfoMessage(text, hideIfPlayerIsRelated: false, showAsNewsItem: true, GetNation());
 					}
 				}
 			}

@@ -452,7 +452,7 @@ public class AIMilitary : AIAbstract {
 			if (enemies != null) {
 				LinkedList<Province> potTargets = null;
 				foreach (Nation enemy in enemies) {
-					List<Province> prov = WorldController.Instance.GetOwnedProvinces_Internal (enemy);
+					HashSet<Province> prov = WorldController.Instance.GetOwnedProvinces_Internal (enemy);
 					foreach (Province p in prov) {
 						if (p.ControlledBy == enemy && p.GetNukeImportance() >= 0.1f) {
 							if (potTargets == null) {

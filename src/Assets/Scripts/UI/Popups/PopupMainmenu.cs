@@ -38,7 +38,7 @@ public class PopupMainmenu : PopupGeneral
         Can_Game_UI_Code.Instance.PanelRound.SetActive(true);
         Can_Game_UI_Code.Instance.UpdateRoundPanel();
 
-        WorldController.Instance.SwitchMapmode(WorldController.Instance.MapmodePolitical);
+        WorldController.Instance.SwitchMapmode(WorldController.Instance.MapmodePolitical, Player.Instance.Controlling);
 
         MainCamera.Instance.gameObject.SetActive(true);
         MainCamera.Instance.PointLight.gameObject.SetActive(true);

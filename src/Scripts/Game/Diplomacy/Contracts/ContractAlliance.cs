@@ -1,0 +1,31 @@
+using UnityEngine;
+
+public class ContractAlliance : ContractGeneral
+{
+    public ContractAlliance()
+    {
+    }
+
+    public override bool CanBeSent(Nation sender, Nation receiver)
+    {
+        bool val = base.CanBeSent(sender, receiver);
+        bool otherVal = false;
+
+        if (!sender.Diplomacy.HasActive<ContractWar>(sender, receiver) && !sender.Diplomacy.HasActive<ContractAlliance>(sender, receiver)
+            && !sender.Diplomacy.HasSentOffer<ContractAlliance>(receiver) && !sender.Diplomacy.HasSentOffer<ContractWar>(receiver)
+            && !sender.Diplomacy.HasActive<ContractAlliance>() && !receiver.Diplomacy.HasActive<ContractAlliance>())
+            otherVal = true;
+
+        return val && otherVal;
+    }
+
+    /// <summary>
+    /// Whether the sender can invite the receiver into its alliance (PopupDiplomacy tests the same inline).
+    /// </summary>
+    public bool CanBeInvite(Nation sender, Nation receiver)
+    {
+        return sender.Diplomacy.HasActive<ContractAlliance>() && !receiver.Diplomacy.HasActive<ContractAlliance>()
+            && !sender.Diplomacy.HasSentOffer<ContractAlliance>(receiver) && !sender.Diplomacy.HasSentOffer<ContractWar>(receiver)
+            && !sender.Diplomacy.HasActive<ContractWar>(sender, receiver);
+    }
+}
