@@ -698,6 +698,7 @@ public class WorldController : MonoBehaviour, XMLManageable {
 
         Can_Popups_Code.ClosePopupLoading();
         Round++;
+        Can_Game_UI_Code.Instance.UpdateRoundPanel();
 
         StartWatch();
         AnimateCorpsMovements();
