@@ -41,6 +41,8 @@ public class FlowTests : Game
 		Assert.Equal("144 Provinces", popup.TxtSlider1.text);
 		Assert.Equal(144, WorldController.Instance.Provinces.Count);
 		Assert.Equal(14, WorldController.Instance.Nations.Count);
+		Assert.Equal(new[] { "Desert", "Forest", "Mountains", "Plane", "Water" }, WorldController.Instance.Provinces.Select(p => p.Terrain.Name).Distinct().OrderBy(n => n));
+		Assert.Contains(WorldController.Instance.Provinces, p => p.ResourceMetal.ProductionPerRound > 0);
 		Assert.True(CameraBound() > bound);
 	}
 
@@ -57,6 +59,8 @@ public class FlowTests : Game
 		Settle();
 		Assert.Equal("Three nations share a small sea. Cross it or stay home.", popup.TxtDescription.text);
 		Assert.Equal(3, WorldController.Instance.Nations.Count);
+		Assert.Contains(WorldController.Instance.Provinces, p => p.Terrain.Mountains); // from the terrain map
+		Assert.Contains(WorldController.Instance.Provinces, p => p.Terrain.Desert);
 		Assert.True(CameraBound() > 0f);
 
 		popup.ScenarioEntry_Click(entries[1]);
@@ -158,12 +162,14 @@ public class FlowTests : Game
 	public void J9_Continue_LoadsTheSavedWorld()
 	{
 		Nation player = Play();
-		player.Diplomacy.Send(WorldController.Instance.PrefabContractWar, WorldController.Instance.Nations[1]);
+		Nation enemy = WorldController.Instance.Nations[1];
+		player.Diplomacy.Send(WorldController.Instance.PrefabContractWar, enemy);
 		for (int i = 0; i < 4; i++)
 		{
 			NextRound();
 			CloseInfos();
 		}
+		WorldController.Instance.SetProvinceController(Land(player), enemy); // the enemy holds our only province
 		string before = Snapshot();
 		Assert.Contains("corps ", before);
 		Assert.Contains("contract ", before);
@@ -184,19 +190,6 @@ public class FlowTests : Game
 		NextRound();
 	}
 
-	/// <summary>The round, nations, province owners, corps and contracts, by UID.</summary>
-	static string Snapshot()
-	{
-		WorldController wc = WorldController.Instance;
-		Func<Component, string> uid = c => c == null ? "-" : c.GetComponent<UIDContainer>().UID;
-		return string.Join("\n", new[] { "round " + wc.Round }
-			.Concat(wc.Nations.Select(n => "nation " + uid(n) + " " + n.NationColor))
-			.Concat(wc.Provinces.Select(p => "province " + uid(p) + " " + uid(p.OwnedBy) + " " + uid(p.ControlledBy) + " " + p.Terrain.Name))
-			.Concat(wc.CorpsList.Select(c => "corps " + uid(c) + " " + uid(c.OwnedBy) + " " + uid(c.GetPlace()) + " " + c.Divisions.Count))
-			.Concat(wc.GetAllContracts().Where(c => c.Members.Count > 1).Select(c => "contract " + c.ContractName + " " + string.Join(",", c.Members.Select(uid).OrderBy(s => s))))
-			.OrderBy(s => s));
-	}
-
 	[Fact]
 	public void J10_Surrender_StatsThenMainMenu()
 	{
@@ -207,7 +200,7 @@ public class FlowTests : Game
 		Popup<PopupYesNo>().Btn_Yes_Click();
 		Frames();
 		PopupStats stats = Popup<PopupStats>();
-		Assert.NotNull(stats);
+		Assert.DoesNotContain("?", stats.ScrollRectObj.GetComponentsInChildren<StatisticEntry>().Select(e => e.LabelPoints.text));
 		stats.Ok_Click();
 		Frames(2);
 		Assert.NotNull(Popup<PopupMainmenu>());
@@ -243,12 +236,6 @@ public class FlowTests : Game
 		Assert.NotNull(Popup<PopupStats>());
 	}
 
-	static void Give(Province province, Nation nation)
-	{
-		WorldController.Instance.SetProvinceOwner(province, nation);
-		WorldController.Instance.SetProvinceController(province, nation);
-	}
-
 	[Fact]
 	public void J12_Statistics_OwnRowShown_OthersHidden_RankedByRating()
 	{
@@ -267,6 +254,13 @@ public class FlowTests : Game
 
 		Assert.Equal(new[] { "?", "?", "?" }, Columns(rows.First(e => e != own)).Take(3));
 
+		StatisticEntry title = stats.ScrollRectObj.GetComponentsInChildren<StatisticEntry>().Single(e => e.LabelPlace.text == "Rank");
+		stats.Military_Click(stats.BtnMilitary);
+		Frames();
+		Assert.Equal(new[] { "Infantry", "Vehicles", "Divisions" }, Columns(title));
+		stats.Eco_Click(stats.BtnEco);
+		Frames();
+		Assert.Equal(new[] { "Resources", "Industry" }, Columns(title));
 		stats.Territory_Click(stats.BtnTerritory);
 		Frames();
 		int owned = WorldController.Instance.CountOwnedProvinces(player);
@@ -274,6 +268,259 @@ public class FlowTests : Game
 		Assert.Equal(owned.ToString("0.0"), own.LabelPoints.text);
 	}
 
+	[Fact]
+	public void J13_MapModes_DiplomacyColours_EcoView_FogOfWar()
+	{
+		Nation player = Play();
+		Nation enemy = WorldController.Instance.Nations[1];
+		player.Diplomacy.Send(WorldController.Instance.PrefabContractWar, enemy);
+		NextRound();
+		CloseInfos();
+		Province own = Land(player), theirs = Land(enemy);
+		Assert.False(own.Fogged);
+		Assert.Contains(WorldController.Instance.Provinces, p => p.Fogged);
+
+		Panel_Mapmode_Code.Instance.Btn_DiplomacyMap_Click();
+		Click(own);
+		Assert.Equal(new Color(0, 0.75f, 0), own.GetColor());
+		Assert.Equal(new Color(0.75f, 0, 0), theirs.GetColor());
+
+		Province rich = WorldController.Instance.Provinces.First(p => !p.Terrain.Water && p.ResourceMetal.ProductionPerRound > 0);
+		Panel_Mapmode_Code.Instance.Btn_ResourcesMap_Click();
+		Assert.True(rich.ResourceMetal.GetComponent<SpriteRenderer>().enabled);
+		Panel_Mapmode_Code.Instance.Btn_ResourcesMap_Click();
+		Assert.False(rich.ResourceMetal.GetComponent<SpriteRenderer>().enabled);
+
+		Panel_Mapmode_Code.Instance.Btn_PoliticalMap_Click();
+		Assert.Equal(WorldController.Instance.MapmodePolitical, WorldController.Instance.CurrentMapmode);
+		Assert.Equal(player.NationColor, own.GetColor());
+	}
+
+	[Fact]
+	public void J14_ProvinceInfo_OwnAndForeign_ReclickAndWaterHide()
+	{
+		Nation player = Play();
+		Province own = Land(player), foreign = Land(WorldController.Instance.Nations[2]);
+		Click(own);
+		Panel_Province_Code panel = Panel_Province_Code.Instance;
+		Assert.True(panel.gameObject.activeInHierarchy);
+		Assert.Equal(player.Flag, panel.BtnNation.GetComponent<UnityEngine.UI.Image>().sprite);
+		Assert.Equal(own.Terrain.Name, Panel_Sidemenu_Code.Instance.TerrainTypeTxt.text);
+		Assert.Equal(own.ResourceMetal.ProductionPerRound.ToString("0.00"), panel.Text_Res_Metal_Rate.text);
+		Assert.Equal("(" + own.ResourceOil.Amount.ToString("0.00") + ")", panel.Text_Res_Oil_Amount.text);
+		Assert.True(panel.BtnBuildStructure.transform.parent.gameObject.activeSelf);
+
+		Click(foreign);
+		Assert.Equal(WorldController.Instance.Nations[2].Flag, panel.BtnNation.GetComponent<UnityEngine.UI.Image>().sprite);
+		Assert.False(panel.BtnBuildStructure.transform.parent.gameObject.activeSelf);
+		Click(foreign);
+		Assert.False(Panel_Sidemenu_Code.Instance.gameObject.activeSelf);
+
+		Click(own);
+		Click(WorldController.Instance.Provinces.First(p => p.Terrain.Water));
+		Assert.False(Panel_Sidemenu_Code.Instance.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J15_ControlMenu_WarnsOfIndustryAndResearch()
+	{
+		Nation player = Play();
+		Can_Game_UI_Code.Instance.Btn_Menu_Click();
+		Panel_Controlmenu menu = Panel_Controlmenu.Instance;
+		Assert.True(menu.gameObject.activeSelf);
+		Assert.False(menu.WarnIconIndustry.gameObject.activeSelf || menu.WarnIconResearch.gameObject.activeSelf);
+		Can_Game_UI_Code.Instance.Btn_Menu_Click();
+		Assert.False(menu.gameObject.activeSelf);
+
+		Division tanks = player.Production.BuildableDivisions.Single(d => d.GetComponent<Division>().DivisionName == "Heavy Tanks").GetComponent<Division>();
+		player.Production.BuildDivision(tanks);
+		player.Production.BuildDivision(tanks);
+		player.Research.GetTech<TechVehicles>().Active = true;
+		player.Research.GetTech<TechICBM>().Active = true;
+		Can_Game_UI_Code.Instance.Btn_Menu_Click();
+		Assert.True(menu.WarnIconIndustry.gameObject.activeSelf && menu.WarnIconResearch.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J16_Tutorial_HiddenForGood()
+	{
+		Nation player = Play();
+		player.Research.GetTech<TechVehicles>().Active = true; // 2 + 1.5 + 1.5: the 5 money the player has
+		player.Research.GetTech<TechInfantry>().Active = true;
+		player.Research.GetTech<TechOffensive>().Active = true;
+		for (int round = 1; round <= 3; round++) // a tutorial waits three rounds
+		{
+			NextRound();
+			CloseInfos();
+		}
+		PopupAdvice advice = Popup<PopupAdvice>();
+		Assert.Equal(new[] { "Tutorial", "We have no money. Put industry points into the civil economy." }, new[] { advice.Title.text, advice.Content.text });
+		advice.ToggleHide.isOn = true;
+		advice.Ok_Click();
+		Frames();
+
+		for (int round = 4; round <= 6; round++) // round 5: a tip; round 6: the tutorial again, were it not hidden
+		{
+			NextRound();
+			CloseInfos();
+			PopupAdvice shown = Popup<PopupAdvice>();
+			Assert.Equal(round == 5 ? "Did you know..." : null, shown?.Title.text);
+			shown?.Ok_Click();
+			Frames();
+		}
+		Can_Game_UI_Code.Instance.Btn_Exit_Click();
+		Frames();
+		Popup<PopupYesNo>().Btn_Yes_Click();
+		Assert.Contains("hide=\"True\" id=\"industry1\"", File.ReadAllText(SavegameManager.SavegamePath));
+	}
+
+	[Fact]
+	public void J17_News_PlacableDivisionsAndContracts_FadeOut()
+	{
+		Nation player = Play();
+		Nation giver = WorldController.Instance.Nations[1];
+		player.Production.BuildDivision(player.Production.BuildableDivisions.Single(d => d.GetComponent<Division>().DivisionName == "Border Guard").GetComponent<Division>());
+		NextRound();
+		giver.Diplomacy.Send(WorldController.Instance.PrefabContractGift, player);
+		NextRound();
+		CloseInfos();
+		NewsItem[] items = Panel_News.Instance.GetComponentsInChildren<NewsItem>(true);
+		Assert.Equal(new[] { "A nation (right) sent us a contract:\nGift", "We have 1 divisions that can be placed." }, items.Select(i => i.Caption.text));
+		Assert.Equal("News: 2", Panel_News.Instance.Caption.text);
+		Assert.Contains(giver.Flag, items[0].FlagPrefab.transform.parent.GetComponentsInChildren<UnityEngine.UI.Image>(true).Select(i => i.sprite));
+		Assert.False(items[1].FlagPrefab.transform.parent.parent.gameObject.activeSelf);
+
+		Frames(400);
+		Assert.Empty(Panel_News.Instance.GetComponentsInChildren<NewsItem>(true));
+		Assert.Equal("News: 0", Panel_News.Instance.Caption.text);
+	}
+
+	[Fact]
+	public void J18_Tooltips_MapModeFadesOut_TerrainStaysUntilClicked()
+	{
+		Play();
+		Panel_Mapmode_Code.Instance.Btn_DiplomacyMap_Click();
+		Tooltip mapmode = Can_Tooltips.Instance.GetComponentsInChildren<Tooltip>().Single();
+		Assert.Equal("Diplomatic map: click a nation to see its allies, partners and enemies.", mapmode.Content.text);
+
+		Panel_Province_Code.Instance.Terrain_Click();
+		Can_Tooltips.Instance.CreateTooltip2("Orders move your corps each round.|300|120|1");
+		Tooltip[] tips = Can_Tooltips.Instance.GetComponentsInChildren<Tooltip>();
+		Assert.StartsWith("Terrain types", tips[1].Content.text);
+		Assert.Equal(new Vector2(300, 120), tips[2].GetComponent<RectTransform>().sizeDelta);
+
+		Frames(200);
+		Assert.Equal(new[] { tips[1] }, Can_Tooltips.Instance.GetComponentsInChildren<Tooltip>());
+		tips[1].Click();
+		Frames(30);
+		Assert.Empty(Can_Tooltips.Instance.GetComponentsInChildren<Tooltip>());
+	}
+
+	[Fact]
+	public void J19_TakeControl_OnlyInDebugMode()
+	{
+		Nation player = Play();
+		Assert.False(Can_Game_UI_Code.Instance.BtnTakeControl.gameObject.activeSelf);
+		WorldSettings.Instance.Debug_Mode = true;
+		Frames();
+		Assert.True(Can_Game_UI_Code.Instance.BtnTakeControl.gameObject.activeSelf);
+
+		Nation other = WorldController.Instance.Nations[3];
+		Click(Land(other));
+		Can_Game_UI_Code.Instance.Btn_Control_Click();
+		Assert.Same(other, Player.Instance.Controlling);
+		Assert.False(other.GetComponent<AIMain>().enabled);
+		Assert.True(player.GetComponent<AIMain>().enabled);
+		Assert.Equal(other.Flag, Panel_Nation_Code.Instance.NationImg.sprite);
+		NextRound();
+	}
+
+	[Fact]
+	public void J20_Exit_QuitsTheStart()
+	{
+		Popup<PopupMainmenu>().Exit_Click();
+		Assert.True(Application.QuitRequested);
+	}
+
+	// ------------------------------------------------------------------------------------------------
+	// The rules these jobs rest on
+
+	[Fact]
+	public void Rule_BeatenNationIsDeleted_GameGoesOn_StatsStillShowIt()
+	{
+		Nation player = Play();
+		Nation beaten = WorldController.Instance.Nations[1];
+		foreach (Province p in WorldController.Instance.GetOwnedProvinces(beaten))
+			Give(p, player);
+		NextRound();
+		Assert.DoesNotContain(beaten, WorldController.Instance.Nations);
+		Assert.DoesNotContain("Game has ended", Can_Popups_Code.Instance.ActivePopups.OfType<PopupInfo>().Select(p => p.Title.text));
+		CloseInfos();
+
+		Can_Game_UI_Code.Instance.Btn_Stats_Click();
+		Frames();
+		StatisticEntry row = Popup<PopupStats>().ScrollRectObj.GetComponentsInChildren<StatisticEntry>().Single(e => e.LinkedNation == beaten);
+		Assert.Equal(beaten.GetComponent<Statistics>().HighestRating.ToString("0.0"), row.LabelPoints.text);
+	}
+
+	[Fact]
+	public void Rule_StatisticsShowAllies_HideOthers()
+	{
+		Nation player = Play();
+		Nation ally = WorldController.Instance.Nations[1], other = WorldController.Instance.Nations[2];
+		player.Diplomacy.Send(WorldController.Instance.PrefabContractAlliance, ally);
+		ally.Diplomacy.Accept(ally.Diplomacy.IncomingMessages.Last());
+
+		Can_Game_UI_Code.Instance.Btn_Stats_Click();
+		Frames();
+		StatisticEntry[] rows = Popup<PopupStats>().ScrollRectObj.GetComponentsInChildren<StatisticEntry>();
+		Assert.NotEqual("?", rows.Single(e => e.LinkedNation == ally).LabelPoints.text);
+		Assert.Equal("?", rows.Single(e => e.LinkedNation == other).LabelPoints.text);
+	}
+
+	[Fact]
+	public void Rule_MapClickIgnoredAfterDragOrUnderPopup()
+	{
+		Nation player = Play();
+		MainCamera.Instance.GetComponent<CamTouchScrolling>().CurrentScrollDistance = 0.5f; // the press dragged the map
+		Click(Land(player));
+		Assert.False(Panel_Sidemenu_Code.Instance.gameObject.activeSelf);
+
+		Can_Game_UI_Code.Instance.Btn_Stats_Click();
+		Frames();
+		Click(Land(player));
+		Assert.False(Panel_Sidemenu_Code.Instance.gameObject.activeSelf);
+
+		Popup<PopupStats>().Ok_Click();
+		Frames();
+		Click(Land(player));
+		Assert.True(Panel_Sidemenu_Code.Instance.gameObject.activeSelf);
+	}
+
+	// ------------------------------------------------------------------------------------------------
+	// Helpers
+
+	/// <summary>The nation takes the province (owner and controller).</summary>
+	static void Give(Province province, Nation nation)
+	{
+		WorldController.Instance.SetProvinceOwner(province, nation);
+		WorldController.Instance.SetProvinceController(province, nation);
+	}
+
+	/// <summary>The round, nations, province owners, corps and contracts, by UID.</summary>
+	static string Snapshot()
+	{
+		WorldController wc = WorldController.Instance;
+		Func<Component, string> uid = c => c == null ? "-" : c.GetComponent<UIDContainer>().UID;
+		return string.Join("\n", new[] { "round " + wc.Round }
+			.Concat(wc.Nations.Select(n => "nation " + uid(n) + " " + n.NationColor))
+			.Concat(wc.Provinces.Select(p => "province " + uid(p) + " " + uid(p.OwnedBy) + " " + uid(p.ControlledBy) + " " + p.Terrain.Name))
+			.Concat(wc.CorpsList.Select(c => "corps " + uid(c) + " " + uid(c.OwnedBy) + " " + uid(c.GetPlace()) + " " + c.Divisions.Count))
+			.Concat(wc.GetAllContracts().Where(c => c.Members.Count > 1).Select(c => "contract " + c.ContractName + " " + string.Join(",", c.Members.Select(uid).OrderBy(s => s))))
+			.OrderBy(s => s));
+	}
+
+	/// <summary>The texts of a statistics row's columns.</summary>
 	static IEnumerable<string> Columns(StatisticEntry entry)
 	{
 		return entry.PrefabColumn.transform.parent.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text);

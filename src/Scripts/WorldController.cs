@@ -245,7 +245,7 @@ public class WorldController : MonoBehaviour, XMLManageable {
     public void CenterCameraOn(Camera cam, Nation nation)
     {
         Province prov = GetCentralProvince(nation);
-        if(cam != null)
+        if(cam != null && prov != null)
             cam.transform.position = new Vector3(prov.transform.position.x, prov.transform.position.y, -10);
     }
     public void SetProvinceOwner(Province province, Nation owner, bool markWorldAsDirty = true)
