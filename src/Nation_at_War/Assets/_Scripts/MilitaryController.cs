@@ -61,6 +61,7 @@ public class MilitaryController : MonoBehaviour {
                                 if (corps1.OldPlace.Terrain.Water && corps.OwnedBy != corps1.OwnedBy && corps1.OwnedBy.Diplomacy.HasPendingOrActive<ContractWar>(corps1.OwnedBy, corps.OwnedBy))
                                 {
                                     corps.transform.SetParent(corps.OldPlace.transform);
+                                    corps.OnEnteringLand();
                                     break;
                                 }
                             }
