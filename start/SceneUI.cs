@@ -239,7 +239,7 @@ public static partial class Scene
 		// Build and Build more: the panel of both toggles, and each button's own panel.
 		GameObject buttons = UIChild(p.gameObject, "BuildButtons");
 		p.BuildButton = UIWrapped(buttons, "BuildButton", "Build");
-		p.BuildMoreButton = UIWrapped(buttons, "BuildMoreButton", "Build 5");
+		p.BuildMoreButton = UIWrapped(buttons, "BuildMoreButton", "Build 4");
 		p.BuildOptionList = UIScroll(p.gameObject, "BuildOptionScroll", "BuildOptionList");
 		p.BuildingList = UIScroll(p.gameObject, "BuildingScroll", "BuildingList");
 		// The template sits in the options list (Awake hides it); the "currently building" list is emptied on each update.

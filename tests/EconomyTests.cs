@@ -10,75 +10,84 @@ public class EconomyTests : Game
 	[Fact]
 	public void J40_Industry_SharesStayAt100WithOneLocked_RoundSpendsResourcesAndPaysMoney()
 	{
-		UnityEngine.Random.InitState(1); // a world where no AI gift lands in the round
+		UnityEngine.Random.InitState(5);
 		Nation nation = Play(8, 0.04f);
+		// An army first: two infantry divisions built and placed (1 IP of supplies).
+		Can_Game_UI_Code.Instance.Btn_Production_Click();
+		Frames();
+		Popup<PopupProduction>().BuildOptionList.GetComponentsInChildren<BuildableEntry>()[0].Click();
+		Popup<PopupProduction>().Btn_Build_Click();
+		Popup<PopupProduction>().Btn_Build_Click();
+		Popup<PopupProduction>().Close_Click();
+		Frames();
+		for (int i = 0; i < 3; i++)
+			NextRound();
+		CloseInfos();
+		Panel_Requests.Instance.GetRequestByText("Place all divisions").Click();
+		Click(Land(nation));
+
 		Can_Game_UI_Code.Instance.Btn_Menu_Click();
 		Can_Game_UI_Code.Instance.Btn_Industry_Click();
 		Frames();
 		PopupIndustry popup = Popup<PopupIndustry>();
-		Slider[] s = popup.IndustrySliders.Select(g => g.GetComponent<Slider>()).ToArray();
+		Slider[] s = popup.IndustrySliders.Select(g => g.GetComponent<Slider>()).ToArray(); // civil economy, supplies, production
 		Assert.Equal(new[] { 0f, 0f, 1f }, s.Select(x => x.value));
-
-		// Needed production (nothing queued): all points go to the civil economy; then production takes 30%.
-		popup.Btn_Production_Needed(popup.BtnNeededProduction);
-		Assert.Equal(new[] { 1f, 0f, 0f }, s.Select(x => x.value));
-		s[2].value = 0.3f;
-		// Production locked: civil economy cannot take more (no army: supplies stay at their max. 0).
-		popup.BtnLock_Click(popup.BtnLockProduction);
-		s[0].value = 0.9f;
-		Assert.Equal(0.7f, s[0].value, 4);
-		Assert.Equal(0.3f, s[2].value, 4);
+		Assert.Equal("Army efficiency: 0%.", popup.SuppliesInformation.text);
+		popup.Btn_Supplies_Needed(popup.BtnNeededSupplies);
+		Assert.Equal(new[] { 0f, 0.2f, 0.8f }, s.Select(x => x.value));
+		Assert.Equal(new[] { "1.00 (max.)", "Army efficiency: 100%." }, new[] { popup.SuppliesValue.text, popup.SuppliesInformation.text });
+		s[0].value = 0.5f; // the other two give way
 		Assert.Equal(1f, s.Sum(x => x.value), 4);
-		Assert.Equal(0.7f, nation.Industry.SliderCivilEco, 4);
-		Assert.Equal("3.50", popup.CivilEcoValue.text);
-		Assert.Equal("7.00", popup.CivilEcoMoneyGain.text);
-		Assert.Equal("1.75", popup.CivilEcoMetalCosts.text);
-		Assert.Contains("(max.)", popup.SuppliesValue.text);
+		// Supplies locked: civil economy takes what production gives.
+		popup.BtnLock_Click(popup.BtnLockSupplies);
+		s[0].value = 0.9f;
+		Assert.Equal(new[] { 0.9f, 0.1f, 0f }, s.Select(x => (float)System.Math.Round(x.value, 4)));
+		Assert.Equal(0.9f, nation.Industry.SliderCivilEco, 4);
+		Assert.Equal(new[] { "4.50", "9.00", "2.25" }, new[] { popup.CivilEcoValue.text, popup.CivilEcoMoneyGain.text, popup.CivilEcoMetalCosts.text });
 
 		popup.Close_Click();
 		Frames();
 		float money = Res(nation.ResourceMoney).Amount, metal = Res(nation.ResourceMetal).Amount;
 		float metalRate = float.Parse(Panel_Nation_Code.Instance.TextRateMetal.text);
 		NextRound();
-		Assert.Equal(money + 7f, Res(nation.ResourceMoney).Amount, 3);
+		Assert.Equal(money + 9f, Res(nation.ResourceMoney).Amount, 3);
 		Assert.Equal(metal + metalRate, Res(nation.ResourceMetal).Amount, 1);
 	}
 
 	[Fact]
 	public void J41_Production_BuildBuildMoreCancel_FinishedDivisionsBecomePlacable()
 	{
-		UnityEngine.Random.InitState(1);
-		Nation nation = Play(8, 0.04f); // 35 money, 5 metal: two infantry divisions
+		UnityEngine.Random.InitState(4);
+		Nation nation = Play(8, 0.04f); // 25 money, 10 material, 10 manpower: five infantry divisions
 		Can_Game_UI_Code.Instance.Btn_Production_Click();
 		Frames();
 		PopupProduction popup = Popup<PopupProduction>();
 		BuildableEntry[] options = popup.BuildOptionList.GetComponentsInChildren<BuildableEntry>();
 		Assert.Equal(new[] { "Infantry (1)", "Border Guard (1)" }, options.Select(e => e.Name.text));
 
-		float money = Res(nation.ResourceMoney).Amount, metal = Res(nation.ResourceMetal).Amount;
+		float metal = Res(nation.ResourceMetal).Amount;
 		options[0].Click();
-		Assert.Equal("Build", Texts(popup.BuildButton)[0]);
+		Assert.Equal(new[] { "Build", "Build 4" }, new[] { Texts(popup.BuildButton)[0], Texts(popup.BuildMoreButton)[0] });
 		popup.Btn_Build_Click();
-		popup.Btn_BuildMore_Click(); // one more, then the metal is out
+		popup.Btn_BuildMore_Click();
 		Frames();
-		Assert.Equal(2, nation.Production.CurrentlyBuilding.Count);
-		Assert.Equal("Currently building (2)", popup.TxtBuilding.text);
-		Assert.Equal(new[] { money - 10f, metal - 4f }, new[] { Res(nation.ResourceMoney).Amount, Res(nation.ResourceMetal).Amount });
+		Assert.Equal("Currently building (5)", popup.TxtBuilding.text);
+		Assert.Equal(new[] { 0f, metal - 10f }, new[] { Res(nation.ResourceMoney).Amount, Res(nation.ResourceMetal).Amount });
 		Assert.Equal("Missing resources", Texts(popup.BuildButton)[0]);
 		Assert.False(popup.BuildButton.interactable);
 
-		// Cancel the second one: its costs come back; then a border guard.
-		popup.BuildingList.GetComponentsInChildren<BuildableEntry>()[1].Click();
+		// Cancel the last one: its costs come back; a border guard instead.
+		popup.BuildingList.GetComponentsInChildren<BuildableEntry>()[4].Click();
 		Assert.Equal("Cancel", Texts(popup.BuildButton)[0]);
 		popup.Btn_Build_Click();
 		Frames();
-		Assert.Equal(new[] { money - 5f, metal - 2f }, new[] { Res(nation.ResourceMoney).Amount, Res(nation.ResourceMetal).Amount });
+		Assert.Equal(new[] { 5f, metal - 8f }, new[] { Res(nation.ResourceMoney).Amount, Res(nation.ResourceMetal).Amount });
 		options[1].Click();
 		popup.Btn_Build_Click();
 		Frames();
-		Assert.Equal(new[] { "Infantry (1) (0%)", "Border Guard (1) (0%)" }, popup.BuildingList.GetComponentsInChildren<BuildableEntry>().Select(e => e.Name.text));
+		Assert.Equal(new[] { "Infantry (1) (0%)", "Border Guard (1) (0%)" }, popup.BuildingList.GetComponentsInChildren<BuildableEntry>().Skip(3).Select(e => e.Name.text));
 
-		// Infantry takes 3 rounds, the border guard 2 (1 IP a round each, 5 IP in production).
+		// Infantry takes 3 rounds, the border guard 2 (1 IP a round each, 6 IP in production).
 		popup.Close_Click();
 		Frames();
 		NextRound();
@@ -86,7 +95,7 @@ public class EconomyTests : Game
 		Assert.Equal(new[] { "Border Guard" }, nation.Production.PlacableDivisions.Select(d => d.GetComponent<Division>().DivisionName));
 		NextRound();
 		Assert.Empty(nation.Production.CurrentlyBuilding);
-		Assert.Equal(new[] { "Border Guard", "Infantry" }, nation.Production.PlacableDivisions.Select(d => d.GetComponent<Division>().DivisionName));
+		Assert.Equal(5, nation.Production.PlacableDivisions.Count);
 		Assert.NotNull(Panel_Requests.Instance.GetRequestByText("Place all divisions"));
 	}
 

@@ -153,7 +153,7 @@ public class PopupIndustry : PopupGeneral
                 sA.normalizedValue = 1f - changedSlider.normalizedValue - sB.normalizedValue;
                 sB.normalizedValue = 1f - changedSlider.normalizedValue - temp;
 
-                if (sA.normalizedValue + sB.normalizedValue + changedSlider.normalizedValue > 1f)
+                if (sA.normalizedValue + sB.normalizedValue + changedSlider.normalizedValue != 1f)
                 {
                     float ueberschuss = (sA.normalizedValue + sB.normalizedValue + changedSlider.normalizedValue) - 1f;
                     sA.normalizedValue -= ueberschuss / 2f;
