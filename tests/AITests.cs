@@ -120,6 +120,20 @@ public class AITests : Game
 	}
 
 	[Fact]
+	public void NonAggressionPact_OfferedByTheStrongerAlliance_IsAccepted()
+	{
+		Nation player = Play(10, 0.06f);
+		Nation ai = player.GetComponent<AIMain>().LandNeighbours.First();
+		foreach (GlobalAim aim in ai.GetComponents<GlobalAim>())
+			Object.DestroyImmediate(aim);
+		RelationController.Instance.SetRelation(player, ai, 0f);
+		MilitaryController.Instance.PlaceNewCorps(Object.Instantiate(player.Production.BuildableDivisions[0]).GetComponent<Division>(), Land(player));
+		player.Diplomacy.Send(World.PrefabContractNonAggression, ai);
+		ai.GetComponent<AIDiplomacy>().CheckIncomingContracts();
+		Assert.True(player.Diplomacy.HasActive<ContractNonAggression>(player, ai));
+	}
+
+	[Fact]
 	public void GetWarpoints_OurShareOfTheirLandLessTheirShareOfOurs_FromMinus100To100()
 	{
 		Nation us = Play(10, 0.06f);

@@ -194,7 +194,7 @@ public class AIDiplomacy : AIAbstract {
                 returnFloat = 1.1f;
             }
 
-            if (GetMainAI().GuessArmyOrgAlliance(msg.Sender) > GetMainAI().GuessArmyOrgAlliance(msg.Sender))
+            if (GetMainAI().GuessArmyOrgAlliance(msg.Sender) > GetMainAI().GuessArmyOrgAlliance(GetNation()))
             {
                 returnFloat = 1.1f;
             }
