@@ -475,10 +475,11 @@ public static partial class Scene
 		p.BtnTech = tab("BtnTech", "Tech");
 		p.BtnTerritory = tab("BtnTerritory", "Territory");
 		p.BtnSummary = tab("BtnSummary", "Summary");
-		// The entries go into the ScrollRect's child 0, where the template is.
-		GameObject list = UIScroll(p.gameObject, "ScrollRectObj", "Entries");
-		p.ScrollRectObj = list.transform.parent.GetComponent<ScrollRect>();
-		GameObject entry = UIChild(list, "PrefabStatEntry", typeof(Image), typeof(StatisticEntry));
+		// The entries go into the ScrollRect's child 0; the inactive template stands in the popup's column,
+		// where Show puts the title row at index 1, above the list.
+		p.ScrollRectObj = UIScroll(p.gameObject, "ScrollRectObj", "Entries").transform.parent.GetComponent<ScrollRect>();
+		GameObject entry = UIChild(p.gameObject, "PrefabStatEntry", typeof(Image), typeof(StatisticEntry));
+		entry.SetActive(false);
 		StatisticEntry s = entry.GetComponent<StatisticEntry>();
 		s.Flag = UIChild(entry, "Flag", typeof(Image), typeof(Outline)).GetComponent<Image>();
 		s.PrefabColumn = UIChild(UIChild(entry, "Columns"), "PrefabColumn");
@@ -547,6 +548,7 @@ public static partial class Scene
 		game.PanelRound = UIChild(top, "PanelRound");
 		game.Text_Round = UIText(game.PanelRound, "Text_Round", "");
 		game.BtnTakeControl = UIButton(ui, "BtnTakeControl", "Take control");
+		game.BtnTakeControl.gameObject.SetActive(false);    // shown only in Debug_Mode
 
 		// The nation's resources and its menu button (whose panel is toggled).
 		Panel_Nation_Code nation = UIChild(ui, "Panel_Nation_Code", typeof(Panel_Nation_Code)).GetComponent<Panel_Nation_Code>();

@@ -15,6 +15,7 @@ public class FlowTests : Game
 		Assert.NotNull(menu);
 		Assert.False(Panel_Nation_Code.Instance.gameObject.activeSelf);
 		Assert.False(menu.ContinuePanel.activeSelf);
+		Assert.False(Can_Game_UI_Code.Instance.BtnTakeControl.gameObject.activeSelf);
 
 		File.WriteAllText(SavegameManager.SavegamePath, "<savegame/>");
 		Loader.Instance.GoBackToMainMenu();
@@ -245,16 +246,20 @@ public class FlowTests : Game
 		Can_Game_UI_Code.Instance.Btn_Stats_Click();
 		Frames();
 		PopupStats stats = Popup<PopupStats>();
-		StatisticEntry[] rows = stats.ScrollRectObj.GetComponentsInChildren<StatisticEntry>().Where(e => e.LabelPlace.text != "Rank").ToArray();
+		// On screen: the title row first, above the list, then the nations by rank.
+		StatisticEntry title = stats.GetComponentsInChildren<StatisticEntry>().First();
+		Assert.Equal(new[] { "Rank", "Rating" }, new[] { title.LabelPlace.text, title.LabelPoints.text });
+		StatisticEntry[] rows = stats.ScrollRectObj.GetComponentsInChildren<StatisticEntry>();
+		Assert.Equal(stats.GetComponentsInChildren<StatisticEntry>().Skip(1), rows);
 		Assert.Equal(WorldController.Instance.Nations.Count, rows.Length);
 		StatisticEntry own = rows.Single(e => e.LinkedNation == player);
 		Assert.NotEqual("?", own.LabelPoints.text);
 		Assert.All(rows.Where(e => e != own), e => Assert.Equal("?", e.LabelPoints.text));
-		Assert.Equal(Enumerable.Range(1, rows.Length).Select(i => i + "."), rows.OrderByDescending(e => e.Rating).Select(e => e.LabelPlace.text));
+		Assert.Equal(Enumerable.Range(1, rows.Length).Select(i => i + "."), rows.Select(e => e.LabelPlace.text));
+		Assert.Equal(rows.OrderByDescending(e => e.Rating), rows);
 
 		Assert.Equal(new[] { "?", "?", "?" }, Columns(rows.First(e => e != own)).Take(3));
 
-		StatisticEntry title = stats.ScrollRectObj.GetComponentsInChildren<StatisticEntry>().Single(e => e.LabelPlace.text == "Rank");
 		stats.Military_Click(stats.BtnMilitary);
 		Frames();
 		Assert.Equal(new[] { "Infantry", "Vehicles", "Divisions" }, Columns(title));
