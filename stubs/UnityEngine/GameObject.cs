@@ -12,7 +12,6 @@ namespace UnityEngine
         internal Transform tr;
         internal bool activeFlag = true;
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(typeof(Transform), name) { }
@@ -102,10 +101,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(List<T> result) { go.GetComponentsInChildren(false, result); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { go.GetComponentsInChildren(includeInactive, result); }
     }
 
     public class Behaviour : Component
@@ -137,7 +133,7 @@ namespace UnityEngine
             if (m == null || m.GetParameters().Length != 0) throw new MissingMethodException(GetType().Name, methodName);
             return Coroutines.Start(this, (IEnumerator)m.Invoke(this, null));
         }
-        public void StopAllCoroutines() { Coroutines.Stop(this, c => true); }
+        public void StopAllCoroutines() { Coroutines.Stop(this); }
 
         public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Invokes.Add(this, methodName, time, repeatRate); }
@@ -230,7 +226,7 @@ namespace UnityEngine
                     {
                         MonoBehaviour mb = c as MonoBehaviour;
                         if (mb == null) continue;
-                        Coroutines.Stop(mb, x => true);
+                        Coroutines.Stop(mb);
                         UpdateEnabledState(mb);
                     }
         }
@@ -321,8 +317,8 @@ namespace UnityEngine
             c.destroyed = true;
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb == null) return;
-            Coroutines.Stop(mb, x => true);
-            Invokes.Cancel(mb, null);
+            Coroutines.Stop(mb);
+            Invokes.Cancel(mb);
         }
 
         internal static Object Instantiate(Object original, Vector3? position, Quaternion? rotation)

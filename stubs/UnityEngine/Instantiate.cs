@@ -37,7 +37,6 @@ namespace UnityEngine
             GameObject g = new GameObject(src.tr.GetType(), src.name);
             g.activeFlag = src.activeFlag;
             g.layer = src.layer;
-            g.tag = src.tag;
             map[src] = g;
             map[src.tr] = g.tr;
             pairs.Add((src.tr, g.tr));

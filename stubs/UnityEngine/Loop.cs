@@ -12,7 +12,6 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.timeD += Time.deltaTime;
-            Time.time = (float)Time.timeD;
 
             Engine.Compact();
             foreach (MonoBehaviour mb in Engine.behaviours.ToArray())
@@ -27,9 +26,8 @@ namespace UnityEngine
                 if (mb.destroyed || !mb.started || !mb.enabledFlag || !mb.go.activeInHierarchy) continue;
                 Engine.Send(mb, "Update");
             }
-            Coroutines.RunDue(false);
+            Coroutines.RunDue();
             Invokes.RunDue();
-            Coroutines.RunDue(true);
             Engine.FlushDestroys();
         }
 
@@ -40,7 +38,6 @@ namespace UnityEngine
             Engine.Reset();
             Time.frameCount = 0;
             Time.timeD = 0;
-            Time.time = 0f;
             Application.QuitRequested = false;
         }
     }
@@ -48,30 +45,16 @@ namespace UnityEngine
     public static class Time
     {
         internal static double timeD;
-        public static float time { get; internal set; }
         public static float deltaTime { get { return 1f / 30f; } }
         public static int frameCount { get; internal set; }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
         internal bool done;
         internal int waitFrame;
-        internal double waitTime;
-        internal bool endOfFrame;
-        internal Coroutine waitFor;
     }
 
     internal static class Coroutines
@@ -94,49 +77,29 @@ namespace UnityEngine
 
         static void Step(Coroutine c)
         {
-            c.waitFor = null; c.endOfFrame = false; c.waitTime = 0; c.waitFrame = 0;
             bool more;
             try { more = c.routine.MoveNext(); }
             catch { c.done = true; throw; }
             if (c.done) return; // stopped while it ran
-            if (!more)
-            {
-                c.done = true;
-                foreach (Coroutine w in running.ToArray()) // a coroutine waiting for this one goes on at once
-                    if (w.waitFor == c && !w.done) Step(w);
-                return;
-            }
-            object y = c.routine.Current;
-            c.waitFrame = Time.frameCount + 1;
-            if (y is WaitForSeconds) c.waitTime = Time.timeD + ((WaitForSeconds)y).seconds - 1e-9;
-            else if (y is WaitForEndOfFrame) c.endOfFrame = true;
-            else if (y is Coroutine) c.waitFor = (Coroutine)y;
-            else if (y is IEnumerator) c.waitFor = Start(c.owner, (IEnumerator)y);
+            if (!more) c.done = true;
+            else c.waitFrame = Time.frameCount + 1; // the scripts yield null: resume next frame
         }
 
-        static bool Due(Coroutine c, bool endOfFrame)
-        {
-            if (endOfFrame) return c.endOfFrame;
-            if (c.endOfFrame) return false;
-            if (c.waitFor != null) return c.waitFor.done;
-            return Time.frameCount >= c.waitFrame && Time.timeD >= c.waitTime;
-        }
-
-        internal static void RunDue(bool endOfFrame)
+        internal static void RunDue()
         {
             foreach (Coroutine c in running.ToArray())
             {
                 if (c.done) continue;
                 if (c.owner.destroyed || !c.owner.go.activeInHierarchy) { c.done = true; continue; }
-                if (Due(c, endOfFrame)) Step(c);
+                if (Time.frameCount >= c.waitFrame) Step(c);
             }
             running.RemoveAll(c => c.done);
         }
 
-        internal static void Stop(MonoBehaviour owner, Predicate<Coroutine> match)
+        internal static void Stop(MonoBehaviour owner)
         {
             foreach (Coroutine c in running)
-                if (c.owner == (object)owner && !c.done && match(c)) c.done = true;
+                if (c.owner == (object)owner) c.done = true;
         }
 
         internal static void Clear() { running.Clear(); }
@@ -171,10 +134,10 @@ namespace UnityEngine
             entries.RemoveAll(e => e.cancelled || e.owner.destroyed);
         }
 
-        internal static void Cancel(MonoBehaviour owner, string method)
+        internal static void Cancel(MonoBehaviour owner)
         {
             foreach (Entry e in entries)
-                if (e.owner == (object)owner && (method == null || e.method == method)) e.cancelled = true;
+                if (e.owner == (object)owner) e.cancelled = true;
         }
 
         internal static void Clear() { entries.Clear(); }

@@ -55,7 +55,6 @@ namespace UnityEngine
     // An orthographic camera at its transform's position; the conversions are plain computations.
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         public float aspect = Screen.width / (float)Screen.height;
         public RenderTexture targetTexture;
@@ -74,7 +73,6 @@ namespace UnityEngine
             Vector3 c = transform.position;
             return new Vector3((w.x - c.x) / (2f * orthographicSize * aspect) + 0.5f, (w.y - c.y) / (2f * orthographicSize) + 0.5f, w.z - c.z);
         }
-        public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z)); }
         public Vector3 WorldToScreenPoint(Vector3 w)
         {
             Vector3 v = WorldToViewportPoint(w);

@@ -49,12 +49,9 @@ namespace UnityEngine
         public int height { get; protected set; }
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-
     public class Texture2D : Texture
     {
         Color[] pixels; // row 0 is the bottom row, as in Unity
-        public FilterMode filterMode;
 
         public Texture2D(int width, int height)
         {
@@ -83,22 +80,15 @@ namespace UnityEngine
             return y * width + x;
         }
         public Color GetPixel(int x, int y) { return pixels[Index(x, y)]; }
-        public void SetPixel(int x, int y, Color c) { pixels[Index(x, y)] = c; }
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-        public void Apply() { }
     }
 
     public class RenderTexture : Texture { }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+            return new Sprite();
         }
     }
 }

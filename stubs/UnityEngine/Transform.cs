@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component, IEnumerable
     {
@@ -15,7 +15,7 @@ namespace UnityEngine
         internal Quaternion localRot = Quaternion.identity;
         internal Vector3 scale = Vector3.one;
 
-        public Transform parent { get { return parentT; } set { SetParent(value, true); } }
+        public Transform parent { get { return parentT; } }
         public int childCount { get { return children.Count; } }
 
         public void SetParent(Transform p) { SetParent(p, true); }
@@ -66,18 +66,13 @@ namespace UnityEngine
             get { return parentT == null ? localPos : parentT.position + localPos; }
             set { localPos = parentT == null ? value : value - parentT.position; }
         }
-        public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
-        public Quaternion rotation { get { return localRot; } set { localRot = value; } }
-        public Vector3 eulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
+        public Quaternion rotation { get { return localRot; } }
         public Vector3 localScale { get { return scale; } set { scale = value; } }
         public Vector3 up
         {
-            get { return localRot * Vector3.up; }
             set { localRot = Quaternion.Euler(0f, 0f, -(float)Math.Atan2(value.x, value.y) * Mathf.Rad2Deg); }
         }
 
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
         public void Translate(Vector3 translation, Space relativeTo)
         {
             position += relativeTo == Space.Self ? localRot * translation : translation;

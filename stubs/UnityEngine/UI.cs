@@ -44,7 +44,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
         public bool preserveAspect;
     }
 
@@ -65,13 +64,7 @@ namespace UnityEngine.UI
         };
     }
 
-    public class Button : Selectable
-    {
-        [Serializable] public class ButtonClickedEvent : UnityEvent { }
-
-        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-    }
+    public class Button : Selectable { }
 
     public class Toggle : Selectable
     {
@@ -183,15 +176,7 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        public RectTransform content;
         public Scrollbar verticalScrollbar;
-        [SerializeField] float m_VerticalPosition;
-
-        public float verticalNormalizedPosition
-        {
-            get { return verticalScrollbar != null ? verticalScrollbar.value : m_VerticalPosition; }
-            set { m_VerticalPosition = Mathf.Clamp01(value); if (verticalScrollbar != null) verticalScrollbar.value = value; }
-        }
     }
 
     public class InputField : Selectable
