@@ -10,11 +10,11 @@ using System.Collections.Generic;
 public class AIMain : AIAbstract {
 
     /// <summary>
-    /// Set by the WorldController when an owner or controller of a province changes
+    /// Set when an owner or controller of a province changes
     /// </summary>
     public bool WorldIsDirty;
 
-    // Character of the army (mix of divisions built by AIProduction)
+    // Character of the army: the mix of divisions it builds
     public bool Char_ArmyType_Infanterist;
     public bool Char_ArmyType_Motorized;
 
@@ -22,7 +22,6 @@ public class AIMain : AIAbstract {
     HashSet<Nation> landNeighbours;
     HashSet<Nation> neighbours;
     List<Province> controlledBorderProvinces;
-    List<Province> controlledBorderProvincesAndBeaches;
     List<Province> controlledBeaches;
     List<Province> ownedBeaches;
     HashSet<Ocean> controlledOceans;
@@ -175,7 +174,6 @@ public class AIMain : AIAbstract {
         WorldController world = WorldController.Instance;
 
         controlledBorderProvinces = new List<Province>();
-        controlledBorderProvincesAndBeaches = new List<Province>();
         controlledBeaches = new List<Province>();
         controlledOceans = new HashSet<Ocean>();
         foreach (Province p in world.GetControlledProvinces_Internal(nation))
@@ -197,10 +195,6 @@ public class AIMain : AIAbstract {
             {
                 controlledBeaches.Add(p);
                 AddOceans(controlledOceans, p);
-            }
-            if (border || p.IsBeach())
-            {
-                controlledBorderProvincesAndBeaches.Add(p);
             }
         }
 
@@ -384,16 +378,16 @@ public class AIMain : AIAbstract {
 
     #region Borders
     /// <summary>
-    /// Controlled provinces next to land not controlled by this nation (and controlled beaches if includeBeaches)
+    /// Controlled provinces next to land not controlled by this nation
     /// </summary>
     public List<Province> GetControlledBorderProvinces_Internal(bool includeBeaches)
     {
         UpdateWorldData();
-        return includeBeaches ? controlledBorderProvincesAndBeaches : controlledBorderProvinces;
+        return controlledBorderProvinces;
     }
 
     /// <summary>
-    /// Controlled provinces next to land controlled by target (and controlled beaches at its oceans if includeBeaches)
+    /// Controlled provinces next to land controlled by target
     /// </summary>
     public IEnumerable<Province> GetControlledBorderProvincesTo(Nation target, bool includeBeaches)
     {
@@ -409,18 +403,11 @@ public class AIMain : AIAbstract {
                 }
             }
         }
-        if (includeBeaches)
-        {
-            foreach (Province p in GetControlledBeachesConnectedTo(target))
-            {
-                if (!provinces.Contains(p)) provinces.Add(p);
-            }
-        }
         return provinces;
     }
 
     /// <summary>
-    /// Owned provinces next to land owned by target (and owned beaches at its oceans if includeBeaches)
+    /// Owned provinces next to land owned by target
     /// </summary>
     public List<Province> GetOwnedBorderProvincesTo(Nation target, bool includeBeaches)
     {
@@ -436,20 +423,13 @@ public class AIMain : AIAbstract {
                 }
             }
         }
-        if (includeBeaches)
-        {
-            foreach (Province p in GetOwnedBeachesConnectedTo(target))
-            {
-                if (!provinces.Contains(p)) provinces.Add(p);
-            }
-        }
         return provinces;
     }
     #endregion
 
     #region Fog of War
     /// <summary>
-    /// Provinces controlled by enemy that this nation can see (rule of Mapmode.ActivateFogOfWar)
+    /// Provinces controlled by enemy that this nation can see through the fog of war
     /// </summary>
     public IEnumerable<Province> GetVisibleProvinces(Nation enemy)
     {

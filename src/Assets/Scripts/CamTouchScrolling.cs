@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class CamTouchScrolling : MonoBehaviour {
 
-	//how far the current press has dragged the map (0 between drags); map modes ignore clicks that dragged more than 0.25
+	//how far the current press has dragged the map (0 between drags)
 	public float CurrentScrollDistance = 0f;
 
 	private float MaxDistanceFromCenter = 0f;
@@ -10,7 +10,7 @@ public class CamTouchScrolling : MonoBehaviour {
 	private Vector3 firstMousePos;
 
 	void Update () {
-		//scroll with one finger or the mouse; two fingers are zooming (CamTouchZoom)
+		//scroll with one finger or the mouse; two fingers zoom
 		if(Input.touchCount <= 1){
 			if(Input.GetMouseButtonDown(0)){
 				//save metrics for scroll
@@ -43,9 +43,6 @@ public class CamTouchScrolling : MonoBehaviour {
 
 	public void DetectBounds(){
 		WorldController worldController= WorldController.Instance;
-		if(worldController == null || worldController.Provinces == null || worldController.Provinces.Count == 0){
-			return;
-		}
 		float minX= float.MaxValue, maxX= float.MinValue, minY= float.MaxValue, maxY= float.MinValue;
 		foreach(Province province in worldController.Provinces){
 			Vector3 pos= province.transform.position;

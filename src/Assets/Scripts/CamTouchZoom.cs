@@ -11,9 +11,6 @@ public class CamTouchZoom : MonoBehaviour {
 
 	void Update () {
 		Camera cam= MainCamera.CameraInstance;
-		if(cam == null){
-			return;
-		}
 		float oldSize= cam.orthographicSize;
 		float newSize= oldSize;
 
@@ -49,7 +46,7 @@ public class CamTouchZoom : MonoBehaviour {
 			cam.orthographicSize= newSize;
 			MainCamera.Instance.UpdateBackground();
 
-			//update mipmaps when the size crosses one of the sprite levels (see TerrainType.GetSprite)
+			//update mipmaps when the size crosses one of the terrain sprites' levels
 			if(MipmapLevel(newSize) != MipmapLevel(oldSize)){
 				UpdateMipmaps();
 			}

@@ -20,7 +20,7 @@ public class ContractAlliance : ContractGeneral
     }
 
     /// <summary>
-    /// Whether the sender can invite the receiver into its alliance (PopupDiplomacy tests the same inline).
+    /// Whether the sender can invite the receiver into its alliance.
     /// </summary>
     public bool CanBeInvite(Nation sender, Nation receiver)
     {
