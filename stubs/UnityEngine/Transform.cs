@@ -78,8 +78,7 @@ namespace UnityEngine
             position += relativeTo == Space.Self ? localRot * translation : translation;
         }
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Rotate(Vector3 eulers) { localRot = localRot * Quaternion.Euler(eulers); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+        public void Rotate(float x, float y, float z) { localRot = localRot * Quaternion.Euler(x, y, z); }
     }
 
     // Anchors, pivot and size are stored; rect and offsets follow from them (stretch uses the parent's rect).
