@@ -71,6 +71,11 @@ namespace UnityEngine
             foreach (Component c in components) if (c is T) list.Add((T)(object)c);
             return list.ToArray();
         }
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            T[] all = GetComponentsInChildren<T>(includeInactive);
+            return all.Length > 0 ? all[0] : default(T);
+        }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> list = new List<T>();
