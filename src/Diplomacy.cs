@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 public class Diplomacy : MonoBehaviour, XMLManageable
 {
@@ -618,13 +619,13 @@ public class Diplomacy : MonoBehaviour, XMLManageable
 	{
 		XmlElement element = document.CreateElement("diplomacy");
 
-		element.SetAttribute("aggro", Aggressiveness.ToString());
+		element.SetAttribute("aggro", Aggressiveness.ToString(CultureInfo.InvariantCulture));
 
 		return element;
 	}
 
 	public void ParseFromXML(XmlElement element)
 	{
-		Aggressiveness = float.Parse(element.GetAttribute("aggro"));
+		Aggressiveness = float.Parse(element.GetAttribute("aggro"), CultureInfo.InvariantCulture);
 	}
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 using System.Collections.Generic;
 
 /// <summary>
@@ -315,7 +316,8 @@ public class Industry : MonoBehaviour, XMLManageable
 		{
 			metalRatio = Mathf.Clamp01(nation.ResourceMetal.GetComponent<Resource>().Amount / (suppliesIP * WorldSettings.Instance.CostsSuppliesMetalPerIP));
 			materialRatio = Mathf.Clamp01(nation.ResourceMaterial.GetComponent<Resource>().Amount / (suppliesIP * WorldSettings.Instance.CostsSuppliesMatPerIP));
-			oilRatio = Mathf.Clamp01(nation.ResourceOil.GetComponent<Resource>().Amount / (GetOilSuppliesIP() * WorldSettings.Instance.CostsSuppliesOilPerIP));
+			if (GetOilSuppliesIP() > 0)
+				oilRatio = Mathf.Clamp01(nation.ResourceOil.GetComponent<Resource>().Amount / (GetOilSuppliesIP() * WorldSettings.Instance.CostsSuppliesOilPerIP));
 		}
 
 		if(metalRatio == 0f || materialRatio == 0f)
@@ -445,25 +447,25 @@ public class Industry : MonoBehaviour, XMLManageable
 	{
 		XmlElement element = document.CreateElement("industry");
 
-		element.SetAttribute("sliderCivEco", SliderCivilEco.ToString());
-		element.SetAttribute("sliderSupplies", SliderSupplies.ToString());
-		element.SetAttribute("sliderProduction", SliderProduction.ToString());
+		element.SetAttribute("sliderCivEco", SliderCivilEco.ToString(CultureInfo.InvariantCulture));
+		element.SetAttribute("sliderSupplies", SliderSupplies.ToString(CultureInfo.InvariantCulture));
+		element.SetAttribute("sliderProduction", SliderProduction.ToString(CultureInfo.InvariantCulture));
 
-		element.SetAttribute("realSuppliesRatio", realSuppliesRatio.ToString());
-		element.SetAttribute("realSuppliesOilRatio", realSuppliesOilRatio.ToString());
-		element.SetAttribute("realCivEcoPaidResRatio", civEcoPaidResourcesRatio.ToString());
+		element.SetAttribute("realSuppliesRatio", realSuppliesRatio.ToString(CultureInfo.InvariantCulture));
+		element.SetAttribute("realSuppliesOilRatio", realSuppliesOilRatio.ToString(CultureInfo.InvariantCulture));
+		element.SetAttribute("realCivEcoPaidResRatio", civEcoPaidResourcesRatio.ToString(CultureInfo.InvariantCulture));
 
 		return element;
 	}
 
 	public void ParseFromXML(XmlElement element)
 	{
-		SliderCivilEco = float.Parse(element.GetAttribute("sliderCivEco"));
-		SliderSupplies = float.Parse(element.GetAttribute("sliderSupplies"));
-		SliderProduction = float.Parse(element.GetAttribute("sliderProduction"));
+		SliderCivilEco = float.Parse(element.GetAttribute("sliderCivEco"), CultureInfo.InvariantCulture);
+		SliderSupplies = float.Parse(element.GetAttribute("sliderSupplies"), CultureInfo.InvariantCulture);
+		SliderProduction = float.Parse(element.GetAttribute("sliderProduction"), CultureInfo.InvariantCulture);
 
-		realSuppliesRatio = float.Parse(element.GetAttribute("realSuppliesRatio"));
-		realSuppliesOilRatio = float.Parse(element.GetAttribute("realSuppliesOilRatio"));
-		civEcoPaidResourcesRatio = float.Parse(element.GetAttribute("realCivEcoPaidResRatio"));
+		realSuppliesRatio = float.Parse(element.GetAttribute("realSuppliesRatio"), CultureInfo.InvariantCulture);
+		realSuppliesOilRatio = float.Parse(element.GetAttribute("realSuppliesOilRatio"), CultureInfo.InvariantCulture);
+		civEcoPaidResourcesRatio = float.Parse(element.GetAttribute("realCivEcoPaidResRatio"), CultureInfo.InvariantCulture);
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -70,6 +71,23 @@ public class FlowTests : Game
 		Assert.Equal(4, WorldController.Instance.Nations.Count);
 		Click(Land(WorldController.Instance.Nations[0]));
 		Assert.False(popup.PlayButton.interactable);
+	}
+
+	[Fact]
+	public void CompressMap_AddsEachCivilStructureLevelOnce_AlsoInMountains()
+	{
+		NewWorld();
+		Province Below(Province p, float dx) => p.Neighbours.FirstOrDefault(n => Mathf.Abs(n.transform.position.x - p.transform.position.x - dx) < 0.01f && n.transform.position.y < p.transform.position.y);
+		Province one = WorldController.Instance.Provinces.First(p => Below(p, 0.25f) != null && Below(p, -0.25f) != null);
+		Province[] three = { one, Below(one, 0.25f), Below(one, -0.25f) };
+		foreach (Province p in three)
+		{
+			WorldGenerator.Instance.CreateTerrainType(WorldGenerator.Instance.TerrainMountainsPrefab, p);
+			Give(p, WorldController.Instance.Nations[0]);
+			p.EnhancementCS.Level = 1;
+		}
+		WorldGenerator.Instance.CompressMap(three, 1);
+		Assert.Equal(3, three.Single(p => p.ScaleLevel == 1).EnhancementCS.Level);
 	}
 
 	[Fact]
@@ -160,6 +178,16 @@ public class FlowTests : Game
 	}
 
 	[Fact]
+	public void J8_Save_WritesToTheGivenPath()
+	{
+		Play();
+		string slot = Path.Combine(DataPath, "slot2.xml");
+		SavegameManager.Instance.CreateSavegame(slot);
+		Assert.Contains("<savegame>", File.ReadAllText(slot));
+		Assert.False(File.Exists(SavegameManager.SavegamePath));
+	}
+
+	[Fact]
 	public void J9_Continue_LoadsTheSavedWorld()
 	{
 		Nation player = Play();
@@ -189,6 +217,34 @@ public class FlowTests : Game
 		Assert.Equal(player.GetComponent<UIDContainer>().UID, Player.Instance.Controlling.GetComponent<UIDContainer>().UID);
 		Assert.Equal("Round 4", Can_Game_UI_Code.Instance.Text_Round.text);
 		NextRound();
+	}
+
+	[Fact]
+	public void J9_Continue_SavedUnderACommaDecimalLocale()
+	{
+		Play();
+		Func<string> positions = () => string.Join(" ", WorldController.Instance.Provinces.Select(p => p.transform.position));
+		string before = Snapshot(), places = positions();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Can_Game_UI_Code.Instance.Btn_Exit_Click();
+			Frames();
+			Popup<PopupYesNo>().Btn_Yes_Click();
+			Frames(2);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
+
+		Scene.Build(DataPath);
+		Frames();
+		Popup<PopupMainmenu>().Continue_Click();
+		Frames();
+		Assert.Equal(before, Snapshot()); // with the nations' colours
+		Assert.Equal(places, positions());
 	}
 
 	[Fact]

@@ -183,6 +183,22 @@ public class MilitaryTests : Game
 	}
 
 	[Fact]
+	public void Sea_LanderBeatenBackToItsSea_IsAShipAgain()
+	{
+		Nation me = Islands(), enemy = N(2);
+		War(me, enemy);
+		Province beach = At(4.50f, 1.44f), sea = At(4.25f, 1.80f), front = At(4.75f, 1.80f);
+		Corps corps = Place(beach);
+		Place(front); // the enemy stands where we land
+		MilitaryController.Instance.GiveOrderMove(corps, sea);
+		NextRound();
+		MilitaryController.Instance.GiveOrderMove(corps, front);
+		NextRound();
+		Assert.Equal(sea, corps.GetPlace());
+		Assert.Equal(50f, corps.Divisions[0].MaxOrganisation);
+	}
+
+	[Fact]
 	public void J26_Split_MovesTheChosenDivisionsToANewCorps()
 	{
 		Islands();
@@ -355,6 +371,16 @@ public class MilitaryTests : Game
 		Province beach = At(0.75f, 1.80f);
 		Assert.Contains(beach, from.Neighbours);
 		Assert.Empty(Pathfinder.GetPath(from, beach)); // nation 1's land itself is out of reach
+	}
+
+	[Fact]
+	public void Pathfinding_TakesTheShortestWay()
+	{
+		Nation me = Islands();
+		Pathfinder.InitializeMap(me, true);
+		List<Province> path = Pathfinder.GetPath(At(0.25f, 0.18f), At(4.25f, 1.08f));
+		// 4.272 is the shortest way the map's links allow
+		Assert.Equal(4.272f, path.Zip(path.Skip(1)).Sum(s => Vector2.Distance(s.First.transform.position, s.Second.transform.position)), 3);
 	}
 
 	[Fact]

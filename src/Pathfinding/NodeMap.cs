@@ -77,9 +77,9 @@ public class NodeMap
                 }
             }
         }
+        AlliedWith.Clear();
         if (HasAlliance)
         {
-            AlliedWith.Clear();
             foreach (ContractGeneral current in Pathfinder.Perspective.Diplomacy.GetCurrentContracts_Internal())
             {
                 if (current is ContractAlliance)

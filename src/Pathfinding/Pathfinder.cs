@@ -111,10 +111,8 @@ public static class Pathfinder
                 float expectDistance = (ToPos - neighbourTransform.position).magnitude;
                 neighbour.F = newG + expectDistance;                
 
-                if (!neighbour.Open)
-                {
-                    OpenList.Push(neighbour);
-                }
+                //Also when already open: the queue takes a node twice, so it pops at its lower F first (its older entry finds nothing left to improve)
+                OpenList.Push(neighbour);
             }
         }
     }

@@ -460,7 +460,7 @@ public class WorldController : MonoBehaviour, XMLManageable {
         #region Ad
         if (WorldSettings.Instance.Demo_Mode)
         {
-            if (AdsTimer == null || (AdsTimer != null && AdsTimer.Elapsed.Minutes >= 5))
+            if (AdsTimer == null || (AdsTimer != null && AdsTimer.Elapsed.TotalMinutes >= 5))
             {
                 if (Advertisement.IsReady())
                 {
@@ -946,7 +946,9 @@ public class WorldController : MonoBehaviour, XMLManageable {
     public void UpdateCurrentMapmode(Nation viewer)
     {
         SwitchMapmode(CurrentMapmode, viewer);
-        SwitchEcoView(ecoViewOn);
+        bool on = ecoViewOn;
+        SwitchEcoView(false);
+        SwitchEcoView(on);
     }
     #endregion
 

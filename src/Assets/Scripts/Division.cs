@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -56,7 +57,7 @@ public class Division : MonoBehaviour, XMLManageable {
 	public XmlElement GetXMLElement(XmlDocument document) {
 		XmlElement infoNode = document.CreateElement("division");
 		infoNode.SetAttribute("name", DivisionName.Replace(' ', '_'));
-		infoNode.SetAttribute("org", Organisation.ToString());
+		infoNode.SetAttribute("org", Organisation.ToString(CultureInfo.InvariantCulture));
 
 		infoNode.AppendChild(GetComponent<DivisionModernizer>().GetXMLElement(document));
 		return infoNode;
@@ -64,6 +65,6 @@ public class Division : MonoBehaviour, XMLManageable {
 
 	public void ParseFromXML(XmlElement element) {
 		GetComponent<DivisionModernizer>().ParseFromXML((XmlElement) element.GetElementsByTagName("divModernizer")[0]);
-		Organisation = float.Parse(element.GetAttribute("org"));
+		Organisation = float.Parse(element.GetAttribute("org"), CultureInfo.InvariantCulture);
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 using UnityEngine;
 
 public class Province : MonoBehaviour, XMLManageable
@@ -976,13 +977,13 @@ public class Province : MonoBehaviour, XMLManageable
         {
             e.SetAttribute("ownedBy", ownedBy.GetComponent<UIDContainer>().UID);
         }
-        e.SetAttribute("x", this.transform.position.x.ToString());
-        e.SetAttribute("y", this.transform.position.y.ToString());
-        e.SetAttribute("z", this.transform.position.z.ToString());
+        e.SetAttribute("x", this.transform.position.x.ToString(CultureInfo.InvariantCulture));
+        e.SetAttribute("y", this.transform.position.y.ToString(CultureInfo.InvariantCulture));
+        e.SetAttribute("z", this.transform.position.z.ToString(CultureInfo.InvariantCulture));
         if (ScaleLevel > 0)
         {
-            e.SetAttribute("scaleX", this.transform.localScale.x.ToString());
-            e.SetAttribute("scaleY", this.transform.localScale.y.ToString());
+            e.SetAttribute("scaleX", this.transform.localScale.x.ToString(CultureInfo.InvariantCulture));
+            e.SetAttribute("scaleY", this.transform.localScale.y.ToString(CultureInfo.InvariantCulture));
             e.SetAttribute("scaleLevel", ScaleLevel.ToString());
         }
 
@@ -1016,15 +1017,15 @@ public class Province : MonoBehaviour, XMLManageable
     {
         GetComponent<UIDContainer>().UID = element.GetAttribute("uid");
 
-        float x = float.Parse(element.GetAttribute("x"));
-        float y = float.Parse(element.GetAttribute("y"));
-        float z = float.Parse(element.GetAttribute("z"));
+        float x = float.Parse(element.GetAttribute("x"), CultureInfo.InvariantCulture);
+        float y = float.Parse(element.GetAttribute("y"), CultureInfo.InvariantCulture);
+        float z = float.Parse(element.GetAttribute("z"), CultureInfo.InvariantCulture);
         transform.position = new Vector3(x, y, z);
         if (element.HasAttribute("scaleLevel") && element.HasAttribute("scaleX") && element.HasAttribute("scaleY"))
         {
             int scaleLevel = int.Parse(element.GetAttribute("scaleLevel"));
-            float scaleX = float.Parse(element.GetAttribute("scaleX"));
-            float scaleY = float.Parse(element.GetAttribute("scaleY"));
+            float scaleX = float.Parse(element.GetAttribute("scaleX"), CultureInfo.InvariantCulture);
+            float scaleY = float.Parse(element.GetAttribute("scaleY"), CultureInfo.InvariantCulture);
             this.ScaleLevel = scaleLevel;
             transform.localScale = new Vector3(scaleX, scaleY, 1f);
             SpriteRenderer.sprite = GetSprite();

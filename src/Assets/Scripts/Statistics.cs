@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Globalization;
 using UnityEngine;
 
 public class Statistics : MonoBehaviour, XMLManageable {
@@ -82,32 +83,32 @@ public class Statistics : MonoBehaviour, XMLManageable {
     public XmlElement GetXMLElement(XmlDocument document) {
         XmlElement res = document.CreateElement("statistics");
 
-        res.SetAttribute("currentMilitary", CurrentMilitary.ToString());
-        res.SetAttribute("currentEco", CurrentEco.ToString());
-        res.SetAttribute("currentTech", CurrentTech.ToString());
-        res.SetAttribute("currentTerritory", CurrentTerritory.ToString());
-        res.SetAttribute("currentRating", CurrentRating.ToString());
+        res.SetAttribute("currentMilitary", CurrentMilitary.ToString(CultureInfo.InvariantCulture));
+        res.SetAttribute("currentEco", CurrentEco.ToString(CultureInfo.InvariantCulture));
+        res.SetAttribute("currentTech", CurrentTech.ToString(CultureInfo.InvariantCulture));
+        res.SetAttribute("currentTerritory", CurrentTerritory.ToString(CultureInfo.InvariantCulture));
+        res.SetAttribute("currentRating", CurrentRating.ToString(CultureInfo.InvariantCulture));
 
-        res.SetAttribute("highestMilitary", HighestMilitary.ToString());
-        res.SetAttribute("highestEco", HighestEco.ToString());
-        res.SetAttribute("highestTech", HighestTech.ToString());
-        res.SetAttribute("highestTerritory", HighestTerritory.ToString());
-        res.SetAttribute("highestRating", HighestRating.ToString());
+        res.SetAttribute("highestMilitary", HighestMilitary.ToString(CultureInfo.InvariantCulture));
+        res.SetAttribute("highestEco", HighestEco.ToString(CultureInfo.InvariantCulture));
+        res.SetAttribute("highestTech", HighestTech.ToString(CultureInfo.InvariantCulture));
+        res.SetAttribute("highestTerritory", HighestTerritory.ToString(CultureInfo.InvariantCulture));
+        res.SetAttribute("highestRating", HighestRating.ToString(CultureInfo.InvariantCulture));
 
         return res;
     }
 
     public void ParseFromXML(XmlElement element) {
-        CurrentMilitary = float.Parse(element.GetAttribute("currentMilitary"));
-        CurrentEco = float.Parse(element.GetAttribute("currentEco"));
-        CurrentTech = float.Parse(element.GetAttribute("currentTech"));
-        CurrentTerritory = float.Parse(element.GetAttribute("currentTerritory"));
-        CurrentRating = float.Parse(element.GetAttribute("currentRating"));
+        CurrentMilitary = float.Parse(element.GetAttribute("currentMilitary"), CultureInfo.InvariantCulture);
+        CurrentEco = float.Parse(element.GetAttribute("currentEco"), CultureInfo.InvariantCulture);
+        CurrentTech = float.Parse(element.GetAttribute("currentTech"), CultureInfo.InvariantCulture);
+        CurrentTerritory = float.Parse(element.GetAttribute("currentTerritory"), CultureInfo.InvariantCulture);
+        CurrentRating = float.Parse(element.GetAttribute("currentRating"), CultureInfo.InvariantCulture);
 
-        HighestMilitary = float.Parse(element.GetAttribute("highestMilitary"));
-        HighestEco = float.Parse(element.GetAttribute("highestEco"));
-        HighestTech = float.Parse(element.GetAttribute("highestTech"));
-        HighestTerritory = float.Parse(element.GetAttribute("highestTerritory"));
-        HighestRating = float.Parse(element.GetAttribute("highestRating"));
+        HighestMilitary = float.Parse(element.GetAttribute("highestMilitary"), CultureInfo.InvariantCulture);
+        HighestEco = float.Parse(element.GetAttribute("highestEco"), CultureInfo.InvariantCulture);
+        HighestTech = float.Parse(element.GetAttribute("highestTech"), CultureInfo.InvariantCulture);
+        HighestTerritory = float.Parse(element.GetAttribute("highestTerritory"), CultureInfo.InvariantCulture);
+        HighestRating = float.Parse(element.GetAttribute("highestRating"), CultureInfo.InvariantCulture);
     }
 }

@@ -770,7 +770,6 @@ public class WorldGenerator : MonoBehaviour
 
                             if (node.Terrain.Mountains)
                             {
-                                csAmount += node.EnhancementCS.Level;
                                 cntMountains++;
                                 if (Mathf.Max(cntForest, cntDesert, cntMountains, cntPlane, cntWater) == cntMountains)
                                 {

@@ -79,6 +79,6 @@ public class WorldSaver : MonoBehaviour {
 		#endregion
 		
 		// Save the XML Document
-		xmlDoc.Save(SavegameManager.SavegamePath);
+		xmlDoc.Save(path);
 	}	
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 public class RelationController : MonoBehaviour, XMLManageable {
 	
@@ -91,7 +92,7 @@ public class RelationController : MonoBehaviour, XMLManageable {
 					relationsEle.AppendChild(relEle);
 					relEle.SetAttribute("nation1_uid", n1.GetComponent<UIDContainer>().UID);
 					relEle.SetAttribute("nation2_uid", n2.GetComponent<UIDContainer>().UID);
-					relEle.SetAttribute("value", GetRelation(n1, n2).ToString());
+					relEle.SetAttribute("value", GetRelation(n1, n2).ToString(CultureInfo.InvariantCulture));
 					
 				} 
 			}	
@@ -108,7 +109,7 @@ public class RelationController : MonoBehaviour, XMLManageable {
 		foreach (XmlElement ele in element.ChildNodes) {
 			Nation nation1 = WorldController.Instance.GetNationByUID(ele.GetAttribute("nation1_uid"));
 			Nation nation2 = WorldController.Instance.GetNationByUID(ele.GetAttribute("nation2_uid"));
-			SetRelation(nation1, nation2, float.Parse(ele.GetAttribute("value")));
+			SetRelation(nation1, nation2, float.Parse(ele.GetAttribute("value"), CultureInfo.InvariantCulture));
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 public class Resource : MonoBehaviour, XMLManageable {
 	
@@ -31,14 +32,14 @@ public class Resource : MonoBehaviour, XMLManageable {
 	public XmlElement GetXMLElement(XmlDocument document) {
 		XmlElement ele = document.CreateElement(ResourceName.Replace(' ', '_'));
 		
-		ele.SetAttribute("amount", Amount.ToString());
-		ele.SetAttribute("productionPerRound", ProductionPerRound.ToString());
+		ele.SetAttribute("amount", Amount.ToString(CultureInfo.InvariantCulture));
+		ele.SetAttribute("productionPerRound", ProductionPerRound.ToString(CultureInfo.InvariantCulture));
 		
 		return ele;
 	}
 	
 	public void ParseFromXML(XmlElement element) {
-		Amount = float.Parse(element.GetAttribute("amount"));
-		ProductionPerRound = float.Parse(element.GetAttribute("productionPerRound"));
+		Amount = float.Parse(element.GetAttribute("amount"), CultureInfo.InvariantCulture);
+		ProductionPerRound = float.Parse(element.GetAttribute("productionPerRound"), CultureInfo.InvariantCulture);
 	}
 }

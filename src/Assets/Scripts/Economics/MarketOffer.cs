@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 public class MarketOffer : MonoBehaviour, XMLManageable
 {
@@ -19,8 +20,8 @@ public class MarketOffer : MonoBehaviour, XMLManageable
         XmlElement offer = document.CreateElement("offer");
         {
             offer.SetAttribute("seller", Seller.GetComponent<UIDContainer>().UID);
-            offer.SetAttribute("maxUnits", MaxUnits.ToString());
-            offer.SetAttribute("costsPerUnit", CostsPerUnit.ToString());
+            offer.SetAttribute("maxUnits", MaxUnits.ToString(CultureInfo.InvariantCulture));
+            offer.SetAttribute("costsPerUnit", CostsPerUnit.ToString(CultureInfo.InvariantCulture));
             offer.SetAttribute("ageInRounds", AgeInRounds.ToString());
             offer.SetAttribute("offering", Offering.ResourceName.Replace(' ', '_'));
             offer.SetAttribute("wannaHave", WannaHave.ResourceName.Replace(' ', '_'));
@@ -31,8 +32,8 @@ public class MarketOffer : MonoBehaviour, XMLManageable
     public void ParseFromXML(XmlElement element)
     {
         Seller = WorldController.Instance.GetNationByUID(element.GetAttribute("seller"));
-        MaxUnits = float.Parse(element.GetAttribute("maxUnits"));
-        CostsPerUnit = float.Parse(element.GetAttribute("costsPerUnit"));
+        MaxUnits = float.Parse(element.GetAttribute("maxUnits"), CultureInfo.InvariantCulture);
+        CostsPerUnit = float.Parse(element.GetAttribute("costsPerUnit"), CultureInfo.InvariantCulture);
         AgeInRounds = int.Parse(element.GetAttribute("ageInRounds"));
         Offering = Seller.GetResourceByName(element.GetAttribute("offering").Replace('_', ' '));
         WannaHave = Seller.GetResourceByName(element.GetAttribute("wannaHave").Replace('_', ' '));

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Xml;
+using System.Globalization;
 
 public class Nation : MonoBehaviour, XMLManageable
 {
@@ -419,7 +420,7 @@ public class Nation : MonoBehaviour, XMLManageable
     {
         XmlElement nation = document.CreateElement("nation");
         nation.SetAttribute("uid", GetComponent<UIDContainer>().UID);
-        nation.SetAttribute("color", NationColor.r + "," + NationColor.g + "," + NationColor.b);
+        nation.SetAttribute("color", NationColor.r.ToString(CultureInfo.InvariantCulture) + "," + NationColor.g.ToString(CultureInfo.InvariantCulture) + "," + NationColor.b.ToString(CultureInfo.InvariantCulture));
         int ind = WorldController.Instance.FlagSprites.IndexOf(Flag);
         if (ind != -1)
         {
@@ -429,7 +430,7 @@ public class Nation : MonoBehaviour, XMLManageable
         {
             nation.SetAttribute("flag", Flag.name);
         }
-        nation.SetAttribute("money", ResourceMoney.GetComponent<Resource>().Amount.ToString());
+        nation.SetAttribute("money", ResourceMoney.GetComponent<Resource>().Amount.ToString(CultureInfo.InvariantCulture));
         nation.SetAttribute("icbms", ICBMs.ToString());
 
         nation.AppendChild(Industry.GetXMLElement(document));
@@ -462,10 +463,10 @@ public class Nation : MonoBehaviour, XMLManageable
     {
         GetComponent<UIDContainer>().UID = element.GetAttribute("uid");
         string[] c = element.GetAttribute("color").Split(',');
-        SetColor(float.Parse(c[0]), float.Parse(c[1]), float.Parse(c[2]));
+        SetColor(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture), float.Parse(c[2], CultureInfo.InvariantCulture));
         ParseFlagFromXML(element);
         GetComponent<Statistics>().ParseFromXML((XmlElement)element.GetElementsByTagName("statistics")[0]);
-        ResourceMoney.GetComponent<Resource>().Amount = float.Parse(element.GetAttribute("money"));
+        ResourceMoney.GetComponent<Resource>().Amount = float.Parse(element.GetAttribute("money"), CultureInfo.InvariantCulture);
         ICBMs = int.Parse(element.GetAttribute("icbms"));
 
         Industry.ParseFromXML((XmlElement)element.GetElementsByTagName("industry")[0]);

@@ -186,6 +186,7 @@ public class MilitaryController : MonoBehaviour {
                                     if (corps.OwnedBy.Diplomacy.HasPendingOrActive<ContractWar>(corps.OwnedBy, defender.OwnedBy))
                                     {
                                         invaderNations.Add(corps.OwnedBy);
+                                        break;
                                     }
                                 }
                             }
@@ -249,6 +250,7 @@ public class MilitaryController : MonoBehaviour {
                                     if (corps.OwnedBy.Diplomacy.HasPendingOrActive<ContractWar>(corps.OwnedBy, defender.OwnedBy))
                                     {
                                         invaderNations.Add(corps.OwnedBy);
+                                        break;
                                     }
                                 }
                             }
@@ -310,7 +312,7 @@ public class MilitaryController : MonoBehaviour {
                         {
                             if (corps.OldPlace.Terrain.Water && !corps.GetPlace().Terrain.Water)
                             {
-                                corps.OnEnteringLand();
+                                corps.OnEnteringWater();
                             }
                             corps.transform.SetParent(corps.OldPlace.transform);
                             corps.WorldIsDirty = true;
@@ -707,12 +709,12 @@ public class MilitaryController : MonoBehaviour {
             {
                 foreach (var target in nation.ICBMTargets)
                 {
-                    nation.ICBMs--;
-
-                    if (nation.ICBMs < 0)
+                    if (nation.ICBMs <= 0)
                     {
                         break;
                     }
+
+                    nation.ICBMs--;
 
                     target.ResourceIndustry.Amount = 0;
                     target.EnhancementIndustry.Level = 0;
