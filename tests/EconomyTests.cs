@@ -86,6 +86,14 @@ public class EconomyTests : Game
 		popup.Btn_Build_Click();
 		Frames();
 		Assert.Equal(new[] { "Infantry (1) (0%)", "Border Guard (1) (0%)" }, popup.BuildingList.GetComponentsInChildren<BuildableEntry>().Skip(3).Select(e => e.Name.text));
+		// Cancel one in the middle: the next one is selected; then built again.
+		BuildableEntry[] queue = popup.BuildingList.GetComponentsInChildren<BuildableEntry>();
+		queue[1].Click();
+		popup.Btn_Build_Click();
+		Frames();
+		Assert.Equal(queue[2].LinkedBuildable, popup.BuildingList.GetComponentsInChildren<BuildableEntry>().Single(e => e.Selected).LinkedBuildable);
+		options[0].Click();
+		popup.Btn_Build_Click();
 
 		// Infantry takes 3 rounds, the border guard 2 (1 IP a round each, 6 IP in production).
 		popup.Close_Click();
@@ -235,6 +243,13 @@ public class EconomyTests : Game
 		Frames();
 		Assert.DoesNotContain(mine, MarketController.Instance.Offers);
 		Assert.Equal("Global Market (0 offers found)", market.TitleOffers.text);
+		market.Btn_CreateOffer_Click(); // an empty amount creates no offer
+		Frames();
+		Popup<PopupOfferCreate>().InputAmountToSell.text = "";
+		Popup<PopupOfferCreate>().Create_Click();
+		Assert.DoesNotContain(MarketController.Instance.Offers, o => o.Seller == nation);
+		Popup<PopupOfferCreate>().Cancel_Click();
+		Frames();
 		market.ToggleAll.isOn = true;
 
 		// Nation 4 sells metal for money (we have none left) and material for oil.
@@ -243,6 +258,9 @@ public class EconomyTests : Game
 		MarketOffer material = MarketController.Instance.Offers.Single(o => o.Seller == seller && o.Offering.ResourceName == "Material");
 		Entry(market, metal).Click();
 		Frames();
+		Popup<PopupOfferBuy>().InputBuy.text = ""; // cleared while typing
+		Frames();
+		Assert.Equal("(Total costs: 0)", Popup<PopupOfferBuy>().TxtPriceTotal.text);
 		Popup<PopupOfferBuy>().BuyAll_Click();
 		Frames();
 		Assert.Contains("Your nation does not have enough ressources for this trade.", Texts(Popup<PopupInfo>()));

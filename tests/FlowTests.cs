@@ -484,6 +484,20 @@ public class FlowTests : Game
 	}
 
 	[Fact]
+	public void Rule_GridAutosizer_RowsCoverEveryChild()
+	{
+		GameObject grid = new GameObject("Grid");
+		grid.AddComponent<RectTransform>().sizeDelta = new Vector2(100f, 100f);
+		UnityEngine.UI.GridLayoutGroup layout = grid.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+		layout.constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount; // two columns
+		grid.AddComponent<GridAutosizer>();
+		for (int i = 0; i < 3; i++)
+			new GameObject("Cell").transform.SetParent(grid.transform);
+		Frames();
+		Assert.Equal(new Vector2(50f, 50f), layout.cellSize); // three cells: two rows
+	}
+
+	[Fact]
 	public void Rule_MapClickIgnoredAfterDragOrUnderPopup()
 	{
 		Nation player = Play();

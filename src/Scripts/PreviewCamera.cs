@@ -76,13 +76,8 @@ public class PreviewCamera : MonoBehaviour {
 			CameraInstance.orthographicSize = Mathf.Clamp(firstCamZoom * ratio, 1.5f, 10f);
 		}
 
-		if(Input.touchCount == 0){
+		if(Input.touchCount < 2){
 			zooming= false;
-		}
-
-		if(Input.mouseScrollDelta.magnitude > 0f){
-			CameraInstance.orthographicSize -= Input.mouseScrollDelta.y;
-			CameraInstance.orthographicSize = Mathf.Clamp(CameraInstance.orthographicSize, 1.5f, 10f);
 		}
 
 		if(Input.GetKey(KeyCode.PageDown)){
@@ -263,7 +258,7 @@ public class PreviewCamera : MonoBehaviour {
 			float centerX = (rightmost.transform.position.x + leftmost.transform.position.x)/2;
 			float centerY = (topmost.transform.position.y + downmost.transform.position.y)/2;
 			ScrollCenter= new Vector3(centerX, centerY, transform.position.z);
-			MaxDistanceFromCenter= Mathf.Max(centerX, centerY);
+			MaxDistanceFromCenter= Mathf.Max(leftmost.transform.position.x - centerX, topmost.transform.position.y - centerY);
 		}
 	}
 }

@@ -49,6 +49,7 @@ namespace UnityEngine
         }
         public Transform FindChild(string n) { return Find(n); }
 
+        public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
             if (parentT == null) return;

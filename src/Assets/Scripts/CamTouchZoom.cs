@@ -37,7 +37,7 @@ public class CamTouchZoom : MonoBehaviour {
 				newSize= firstCamZoom * firstDistance / currentDistance;
 			}
 		}
-		if(Input.touchCount == 0){
+		if(Input.touchCount < 2){
 			zooming= false;
 		}
 

@@ -19,11 +19,11 @@ public class GridAutosizer : MonoBehaviour {
 
 		if (parent.constraint == GridLayoutGroup.Constraint.FixedColumnCount) {
 			columns = parent.constraintCount;
-			rows = parent.transform.childCount / columns;
+			rows = Mathf.Max(1, Mathf.CeilToInt(parent.transform.childCount / (float) columns));
 		}
 		if (parent.constraint == GridLayoutGroup.Constraint.FixedRowCount) {
 			rows = parent.constraintCount;
-			columns = parent.transform.childCount / rows;
+			columns = Mathf.Max(1, Mathf.CeilToInt(parent.transform.childCount / (float) rows));
 		}
 
 		parent.padding = new RectOffset((int) PaddingAllSides, (int) PaddingAllSides, (int) PaddingAllSides, (int) PaddingAllSides);

@@ -103,7 +103,7 @@ public class Panel_Corps_Code : MonoBehaviour
         int amountSelected = 0;
         foreach(Corps c in corpsInList)
         {
-            if(c.Selected)
+            if(c.Selected || c.OwnedBy != Player.Instance.Controlling)
             {
                 amountSelected++;
             }
@@ -111,7 +111,7 @@ public class Panel_Corps_Code : MonoBehaviour
 
         bool mustSelect = false;
 
-        //When there still is at least one not selected corps, select all. Otherwise deselect all
+        //When there still is at least one not selected own corps, select all. Otherwise deselect all
         if (amountSelected < corpsInList.Length)
         {
             mustSelect = true;
@@ -216,10 +216,7 @@ public class Panel_Corps_Code : MonoBehaviour
 
         if (selectedCorps.Count == 1)
         {
-            if (selectedCorps[0].Divisions.Count > 1)
-            {
-                BtnSplit.transform.parent.gameObject.SetActive(true);
-            }
+            BtnSplit.transform.parent.gameObject.SetActive(selectedCorps[0].Divisions.Count > 1);
             BtnUnite.transform.parent.gameObject.SetActive(false);
             BtnSuspend.transform.parent.gameObject.SetActive(true);
             BtnSelectAll.transform.parent.gameObject.SetActive(true);

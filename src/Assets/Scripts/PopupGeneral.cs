@@ -31,8 +31,8 @@ public class PopupGeneral : MonoBehaviour {
 					if (!WorldController.Instance.gameObject.activeSelf) {
 						WorldController.Instance.gameObject.SetActive (true);
 					}
+					WorldController.Instance.UpdateCurrentMapmode(Player.Instance.Controlling);
 				}
-				WorldController.Instance.UpdateCurrentMapmode(Player.Instance.Controlling);
 				
 				//Reactivate UI
 				if (!Can_Game_UI_Code.Instance.gameObject.activeSelf) {

@@ -45,7 +45,7 @@ public class BattleParticles : MonoBehaviour
 			{
 				Arrow.SetActive(value: true);
 			}
-			ArrowColorT += ArrowColorFactor * (1f * Time.deltaTime);
+			ArrowColorT += ArrowColorFactor * (1f / 30f);
 			ArrowColorT = Mathf.Clamp(ArrowColorT, 0f, 1f);
 			Color color = new Color(1f, 0f, 0f, ArrowColorT);
 			ArrowSpriteRenderer.color = color;
@@ -71,7 +71,7 @@ public class BattleParticles : MonoBehaviour
 	{
 		if (EffectLight.gameObject.activeSelf && LightActive)
 		{
-			EffectLight.intensity += LightFactor * 37.5f * Time.deltaTime;
+			EffectLight.intensity += LightFactor * 37.5f * (1f / 30f);
 			EffectLight.intensity = Mathf.Clamp(EffectLight.intensity, 0f, MaxIntensity);
 			if (EffectLight.intensity == MaxIntensity)
 			{

@@ -66,7 +66,7 @@ public class ContractListEntry : MonoBehaviour
         if (grid.constraint == GridLayoutGroup.Constraint.FixedRowCount)
         {
             Y = grid.constraintCount;
-            X = grid.transform.childCount / Y;
+            X = Mathf.CeilToInt(grid.transform.childCount / (float)Y);
         }
 
         grid.padding = new RectOffset((int)Padding, (int)Padding, (int)Padding, (int)Padding);
@@ -164,7 +164,7 @@ public class ContractListEntry : MonoBehaviour
             }
             else
             {
-                Image.color = StandardColor;
+                Image.color = PendingColor;
             }
         }
     }

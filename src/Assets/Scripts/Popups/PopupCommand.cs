@@ -120,6 +120,7 @@ public class PopupCommand : PopupGeneral {
         PanelArmytype.SetActive(false);
         PanelNationSelect.SetActive(true);
         BackBtn.transform.parent.gameObject.SetActive(true);
+        AddBtn.transform.parent.gameObject.SetActive(false);
         RemoveBtn.transform.parent.gameObject.SetActive(false);
         PrefabNationEntry.SetActive(false);
         UpdateNationList();

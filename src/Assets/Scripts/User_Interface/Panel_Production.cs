@@ -282,7 +282,7 @@ public class PopupProduction : PopupGeneral {
                 entry.Selected = false;
                 Destroy(entry.gameObject);
 
-                int count = BuildingList.transform.childCount;
+                int count = BuildingList.transform.childCount + entry.transform.GetSiblingIndex();
 
                 //Update whats currently beeing built
                 UpdateCurrentlyBuilding();

@@ -15,7 +15,8 @@ public class PopupOfferBuy : PopupGeneral {
         if (InputBuy.isFocused) {
             InputBuy.text = InputBuy.text.Replace("-", string.Empty);
         }
-        float val = float.Parse(InputBuy.text);
+        float val;
+        float.TryParse(InputBuy.text, out val);
         if (val > offer.MaxUnits) {
             val = offer.MaxUnits;
             InputBuy.text = val.ToString("0.00");
@@ -34,9 +35,11 @@ public class PopupOfferBuy : PopupGeneral {
     public void Buy_Click() {
         InputBuy.DeactivateInputField();
         Nation otherNation = null;
-        if (MarketController.Instance.CanBuy(offer, float.Parse(InputBuy.text), nation, true, true)) {
+        float units;
+        float.TryParse(InputBuy.text, out units);
+        if (MarketController.Instance.CanBuy(offer, units, nation, true, true)) {
             otherNation = offer.Seller;
-            MarketController.Instance.LetBuy(offer, float.Parse(InputBuy.text), nation);
+            MarketController.Instance.LetBuy(offer, units, nation);
         } else {
             Can_Popups_Code.CreatePopupInfo("Information", "Your nation does not have enough ressources for this trade.", false, Player.Instance.Controlling);
             return;

@@ -73,6 +73,10 @@ public class PopupOfferCreate : PopupGeneral {
         Close();
     }
     public void Create_Click() {
+        float amount;
+        if (!float.TryParse(InputAmountToSell.text, out amount)) {
+            return;
+        }
         //Editing/Creating an offer?
         if (offer == null) {
             offer = MarketController.Instance.CreateOffer();
@@ -87,7 +91,7 @@ public class PopupOfferCreate : PopupGeneral {
 
         //Fill in the offer.
         offer.Seller = nation;
-        offer.MaxUnits = float.Parse(InputAmountToSell.text);
+        offer.MaxUnits = amount;
         offer.CostsPerUnit = 1f;
         //Figure out what is being sold.
         foreach (Toggle toggle in TogglesSell.ActiveToggles()) {

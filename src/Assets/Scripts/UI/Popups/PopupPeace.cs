@@ -15,11 +15,14 @@ public class PopupPeace : PopupGeneral {
     }
 
     public override void Update() {
+        int value;
         if (!string.IsNullOrEmpty(TakeResources.text)) {
-            TakeResources.text = Mathf.Clamp(int.Parse(TakeResources.text), 0, 100).ToString("0"); 
+            int.TryParse(TakeResources.text, out value);
+            TakeResources.text = Mathf.Clamp(value, 0, 100).ToString("0"); 
         }
         if (!string.IsNullOrEmpty(ClaimProvinces.text)) {
-            ClaimProvinces.text = Mathf.Clamp(int.Parse(ClaimProvinces.text), 0, MaxClaimableProvinces).ToString("0"); 
+            int.TryParse(ClaimProvinces.text, out value);
+            ClaimProvinces.text = Mathf.Clamp(value, 0, MaxClaimableProvinces).ToString("0"); 
         }
         BtnSendConditionsTxt.text = "Peace with conditions (requires " + GetRequiredScore().ToString("0") + "%)";
     }
@@ -40,6 +43,7 @@ public class PopupPeace : PopupGeneral {
         var contract = CreatePeace();
         contract.WhitePeace = true;
         Player.Instance.Controlling.Diplomacy.Send(contract.gameObject, Target);
+        Destroy(contract.gameObject);
         Close();
     }
     public void Annex_Click() {
