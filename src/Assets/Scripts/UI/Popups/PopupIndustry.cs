@@ -205,9 +205,7 @@ public class PopupIndustry : PopupGeneral
         Can_Game_UI_Code.OnlyShowNationPanel();
 
         this.nation = nation;
-        MaxSupplySliderValue = 1f;
-        if (nation.ResourceIndustry.GetComponent<Resource>().Amount > 0f)
-            MaxSupplySliderValue = nation.Industry.GetNeededSuppliesIP() / nation.ResourceIndustry.GetComponent<Resource>().Amount;
+        MaxSupplySliderValue = nation.Industry.GetNeededSuppliesIP() / nation.ResourceIndustry.GetComponent<Resource>().Amount;
         NeededProductionIP = nation.Industry.GetNeededProductionIP();
         NeededSuppliesIP = nation.Industry.GetNeededSuppliesIP();
 
@@ -309,8 +307,7 @@ public class PopupIndustry : PopupGeneral
     {
         float supplyIP = this.nation.Industry.GetNeededSuppliesIP();
         supplyIP = Mathf.Clamp(supplyIP, 0f, nation.ResourceIndustry.GetComponent<Resource>().Amount);
-        if (nation.ResourceIndustry.GetComponent<Resource>().Amount > 0f)
-            this.nation.Industry.SliderSupplies = supplyIP / nation.ResourceIndustry.GetComponent<Resource>().Amount;
+        this.nation.Industry.SliderSupplies = supplyIP / nation.ResourceIndustry.GetComponent<Resource>().Amount;
         SliderSupplies.normalizedValue = this.nation.Industry.SliderSupplies;
 
         Sliders_ValueChanged(SliderSupplies);
@@ -321,8 +318,7 @@ public class PopupIndustry : PopupGeneral
     {
         float productionIP = this.nation.Industry.GetNeededProductionIP();
         productionIP = Mathf.Clamp(productionIP, 0f, nation.ResourceIndustry.GetComponent<Resource>().Amount);
-        if (nation.ResourceIndustry.GetComponent<Resource>().Amount > 0f)
-            this.nation.Industry.SliderProduction = productionIP / nation.ResourceIndustry.GetComponent<Resource>().Amount;
+        this.nation.Industry.SliderProduction = productionIP / nation.ResourceIndustry.GetComponent<Resource>().Amount;
         this.SliderProduction.normalizedValue = this.nation.Industry.SliderProduction;
 
         Sliders_ValueChanged(SliderProduction);
