@@ -69,6 +69,20 @@ public class AITests : Game
 	}
 
 	[Fact]
+	public void J45_AINationLosingAWar_KeepsOnePeaceOfferForUs_NoneLeftOver()
+	{
+		Nation player = Play(10, 0.06f);
+		Nation ai = player.GetComponent<AIMain>().LandNeighbours.First();
+		ai.Diplomacy.Send(World.PrefabContractWar, player);
+		NextRound(); // the war starts
+		World.SetProvinceController(World.GetOwnedProvinces_Internal(ai).First(), player); // a white peace each round
+		for (int i = 0; i < 3; i++)
+			ai.GetComponent<AIDiplomacy>().DoNextRound();
+		Frames();
+		Assert.Single(ai.GetComponentsInChildren<ContractPeace>());
+	}
+
+	[Fact]
 	public void J45_PeacePopupShowsOurWarScore_NegativeWhileTheAIHoldsOurLand()
 	{
 		Nation player = Play(10, 0.06f);
@@ -117,6 +131,20 @@ public class AITests : Game
 		MarketOffer ours = MarketController.Instance.Offers.Single();
 		Assert.True(Until(5, () => ours == null), "nobody bought our offer");
 		Assert.Contains(MarketController.Instance.Offers, o => IsAI(o.Seller));
+	}
+
+	[Fact]
+	public void AIProduction_QueuesDivisionsUntilTheMoneyIsSpent()
+	{
+		Play(10, 0.06f);
+		Nation ai = World.Nations.First(IsAI);
+		foreach (Province p in World.GetControlledProvinces_Internal(ai))
+			foreach (Resource r in p.AllResources)
+				r.Amount = 1000;
+		ai.ResourceMoney.GetComponent<Resource>().Amount = 20; // 4 infantry divisions
+		ai.GetComponent<AIMain>().Char_ArmyType_Infanterist = true;
+		ai.GetComponent<AIProduction>().DoNextRound();
+		Assert.Equal(4, ai.Production.CurrentlyBuilding.Count(g => g.GetComponent<Division>() != null));
 	}
 
 	[Fact]

@@ -295,6 +295,31 @@ public class MilitaryTests : Game
 	}
 
 	[Fact]
+	public void J30_StrategicOrder_ACorpsThatFitsNoOrder_DoesNotHoldBackTheNext()
+	{
+		Islands();
+		Province province = At(1.00f, 0.72f);
+		Place(province, 1, 4); // a guard corps, first in the pool
+		Corps mixed = Place(province, 2, 4);
+		MilitaryController.Instance.UniteCorps(mixed, Place(province)); // two guards and an infantry
+		Can_Game_UI_Code.Instance.Btn_Command_Click();
+		PopupCommand popup = Popup<PopupCommand>();
+		popup.Add_Click();
+		popup.OrderBtn_Click(popup.PanelCreation.GetComponentInChildren<OrderCentralizeTroops>().gameObject);
+		popup.ToggleTypeAll.isOn = false;
+		popup.ToggleTypeNoGuards.isOn = true;
+		popup.Add_Click();
+		popup.Close_Click();
+		Frames();
+		NextRound();
+		StrategicOrder order = Player.Instance.GetComponent<StrategicOrder>();
+		Assert.Equal(new[] { mixed }, order.CorpsSet);
+		MilitaryController.Instance.SplitCorps(mixed.Divisions[2]); // its guards stay in the order
+		NextRound();
+		Assert.Contains(WorldController.Instance.CorpsList.Last(), order.CorpsSet);
+	}
+
+	[Fact]
 	public void J31_ICBM_UnlockedByResearch_StrikesAWarEnemysProvinceOnly()
 	{
 		Nation me = Islands(), enemy = N(2);
@@ -375,6 +400,23 @@ public class MilitaryTests : Game
 		Assert.Equal(sea, ship.GetPlace());
 		Assert.Equal(beach, corps.GetPlace());
 		Assert.Equal(60f, corps.Divisions[0].MaxOrganisation); // a land corps again
+	}
+
+	[Fact]
+	public void AILanding_OnlyItsOwnCorpsAtSeaCount()
+	{
+		Nation me = Islands(), ai = N(1);
+		War(ai, me);
+		NextRound(); // the war starts
+		Province sea = At(2.00f, 1.44f);
+		Place(At(1.75f, 1.08f), 1, 4);
+		Place(At(2.25f, 0.90f), 1, 4); // both beaches at that sea guarded
+		Corps ours = Place(At(2.25f, 0.90f), 9), theirs = Place(At(2.25f, 1.80f));
+		Enter(ours, sea);
+		Enter(theirs, sea);
+		MilitaryController.Instance.GiveOrderMove(ours, At(1.50f, 1.44f)); // passing by
+		NextRound();
+		Assert.False(theirs.HasMoveOrder(), "the AI sends its corps to land");
 	}
 
 	/// <summary>The corps stands in the province now, as a move puts it there.</summary>

@@ -753,6 +753,11 @@ public class AIDiplomacy : AIAbstract {
             {
                 SendQueue[receiver].Enqueue(contractPrefab); 
             }
+            // a peace not enqueued is not needed anymore
+            else if (contractPrefab.GetComponent<ContractGeneral>() is ContractPeace)
+            {
+                Destroy(contractPrefab);
+            }
         } else
         {
             SendQueue.Add(receiver, new Queue<GameObject>());

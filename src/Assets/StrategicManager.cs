@@ -228,6 +228,8 @@ public class StrategicManager : MonoBehaviour
 
                                         moveTargets[low].Add(corpsToReAdd);
                                         moveTargets[low].Remove(lastAdded);
+                                        // it has left the low target
+                                        lastAdded = null;
                                     }
                                 }
 
@@ -413,6 +415,12 @@ public class StrategicManager : MonoBehaviour
 
                     ordersNotVisited.Remove(virginOrder);
                 }
+                // the first corps fits no order: drop it from the pool and try the next
+                if (!anyChange)
+                {
+                    toDistributeTo.RemoveAt(0);
+                    anyChange = true;
+                }
             }
         }
 
@@ -443,6 +451,7 @@ public class StrategicManager : MonoBehaviour
                                     {
                                         specOrder.CorpsSet.Remove(c);
                                         shortOrder.CorpsSet.Add(c);
+                                        usedValue -= c.GetMaxOrg();
                                         // more corps needed?
                                         if (shortOrder.GetMaxOrg() >= numOfCorpsPerOrder[shortOrder])
                                         {

@@ -39,6 +39,8 @@ public class AITrading : AIAbstract
 	private void DetectImportantData()
 	{
 		ToSell.Clear();
+		ToBuy.Clear();
+		ToBuyAmount.Clear();
 		ToBuyCleared = false;
 		ToBuyAmountCleared = false;
 		AvgAmount = 0f;
@@ -158,7 +160,7 @@ public class AITrading : AIAbstract
 		{
 			return;
 		}
-		for (int i = 0; i < list.Count; i++)
+		while (list.Count > 0)
 		{
 			MarketOffer marketOffer = list[Random.Range(0, list.Count)];
 			Resource resourceByName3 = GetNation().GetResourceByName(marketOffer.Offering.ResourceName);

@@ -128,13 +128,13 @@ public class AIMilitary : AIAbstract {
 					foreach(Province neighbor in p.Neighbours) {
 						if (neighbor.ControlledBy == GetNation()) {
 							foreach(Corps c in neighbor.GetCorpsArray()) {
-								if(!c.IsInBattle() && !c.Surrendered) {
+								if(c.OwnedBy == GetNation() && !c.IsInBattle() && !c.Surrendered) {
 									ownOrg += c.GetOrg();
 								}
 							}
 						} else if(neighbor.Terrain.Water) {
 							foreach(Corps c in neighbor.GetCorpsArray()){
-								if(!c.IsInBattle() && !c.Surrendered) {
+								if(c.OwnedBy == GetNation() && !c.IsInBattle() && !c.Surrendered) {
 									motherOrg += c.GetOrg();
 								}
 							}

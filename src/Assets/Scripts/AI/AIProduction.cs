@@ -114,7 +114,10 @@ public class AIProduction : AIAbstract {
 		}
 		if (neededOil > MaxPossibleOilSupplyIP) {
 			float override_needed = neededOil - MaxPossibleOilSupplyIP;
-			divList = WorldController.Instance.GetDivisionsOf (GetNation ());
+			// keep the list of the first pass: its marked divisions are already counted
+			if (divList == null) {
+				divList = WorldController.Instance.GetDivisionsOf (GetNation ());
+			}
 			while (override_needed > 0) {
 				bool found = false;
 				foreach (Division div in divList) {
@@ -240,6 +243,7 @@ public class AIProduction : AIAbstract {
 			}
 			
 			List<Division> divisionsN = new List<Division>();
+			divisions = new List<Division>(divisions);
 			foreach (Division d in new List<Division>(divisions)) {
 				if (d.AI_Standard_Div) {
 					divisionsN.Add(d);
