@@ -33,7 +33,6 @@ public class AIIndustry : AIAbstract
     {
         // Industry will be new
         float ipAmount = ind.Amount;
-        if (ipAmount == 0) return; // no industry to share: the sliders stay
 
         nextSuppliesIP = GetNextSuppliesIP();
         GetNation().Industry.SliderSupplies = (float)nextSuppliesIP/ ipAmount;
