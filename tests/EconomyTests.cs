@@ -252,11 +252,15 @@ public class EconomyTests : Game
 		Frames();
 		market.ToggleAll.isOn = true;
 
-		// Nation 4 sells metal for money (we have none left) and material for oil.
+		// Nation 3 sells material for all our money, nation 1 metal for money, nation 4 material for oil.
 		Nation seller = WorldController.Instance.Nations[4];
 		MarketOffer metal = MarketController.Instance.Offers.Single(o => o.Seller == seller && o.Offering.ResourceName == "Metal");
 		MarketOffer material = MarketController.Instance.Offers.Single(o => o.Seller == seller && o.Offering.ResourceName == "Material");
-		Entry(market, metal).Click();
+		Entry(market, MarketController.Instance.Offers.Single(o => o.Seller == WorldController.Instance.Nations[3])).Click();
+		Frames();
+		Popup<PopupOfferBuy>().BuyAll_Click();
+		Frames();
+		Entry(market, MarketController.Instance.Offers.Single(o => o.Seller == WorldController.Instance.Nations[1] && o.Offering.ResourceName == "Metal")).Click();
 		Frames();
 		Popup<PopupOfferBuy>().InputBuy.text = ""; // cleared while typing
 		Frames();
@@ -276,7 +280,7 @@ public class EconomyTests : Game
 		float[] after = { Res(nation.ResourceMaterial).Amount, Res(nation.ResourceOil).Amount, Res(seller.ResourceMaterial).Amount, Res(seller.ResourceOil).Amount };
 		Assert.Equal(new[] { 0.5f, -0.5f, -0.5f, 0.5f }, after.Zip(before, (x, y) => (float)System.Math.Round(x - y, 3)));
 		Assert.DoesNotContain(material, MarketController.Instance.Offers);
-		Assert.Equal("Global Market (5 offers found)", market.TitleOffers.text);
+		Assert.Equal("Global Market (4 offers found)", market.TitleOffers.text);
 		market.Close_Click();
 		Frames();
 

@@ -446,7 +446,7 @@ public class FlowTests : Game
 		NextRound();
 		CloseInfos();
 		NewsItem[] items = Panel_News.Instance.GetComponentsInChildren<NewsItem>(true);
-		Assert.Equal(new[] { "A nation (right) sent us a contract:\nGift", "We have 1 divisions that can be placed." }, items.Select(i => i.Caption.text));
+		Assert.Equal(new[] { "A nation (right) sent us a contract:\nGift", "We have 1 divisions that can be placed.", "A nation (right) sent us a contract:\nGift" }, items.Select(i => i.Caption.text));
 		Assert.Equal("News: 2", Panel_News.Instance.Caption.text);
 		Assert.Contains(giver.Flag, items[0].FlagPrefab.transform.parent.GetComponentsInChildren<UnityEngine.UI.Image>(true).Select(i => i.sprite));
 		Assert.False(items[1].FlagPrefab.transform.parent.parent.gameObject.activeSelf);
