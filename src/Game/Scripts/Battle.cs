@@ -23,35 +23,35 @@ public class Battle : MonoBehaviour, XMLManageable
 		{
 			return;
 		}
-		Province component = Attackers[0].transform.parent.GetComponent<Province>();
-		Province component2 = Defenders[0].transform.parent.GetComponent<Province>();
-		GameObject original = null;
-		GameObject original2 = null;
-		if (!component.Terrain.Water)
+		Province attackerPlace = Attackers[0].transform.parent.GetComponent<Province>();
+		Province defenderPlace = Defenders[0].transform.parent.GetComponent<Province>();
+		GameObject attackerPrefab = null;
+		GameObject defenderPrefab = null;
+		if (!attackerPlace.Terrain.Water)
 		{
-			original = MilitaryController.Instance.PrefabBattleParticles;
+			attackerPrefab = MilitaryController.Instance.PrefabBattleParticles;
 		}
 		else
 		{
-			original = MilitaryController.Instance.PrefabBattleParticlesWater;
+			attackerPrefab = MilitaryController.Instance.PrefabBattleParticlesWater;
 		}
-		if (!component2.Terrain.Water)
+		if (!defenderPlace.Terrain.Water)
 		{
-			original2 = MilitaryController.Instance.PrefabBattleParticles;
+			defenderPrefab = MilitaryController.Instance.PrefabBattleParticles;
 		}
 		else
 		{
-			original2 = MilitaryController.Instance.PrefabBattleParticlesWater;
+			defenderPrefab = MilitaryController.Instance.PrefabBattleParticlesWater;
 		}
-		GameObject gameObject = Object.Instantiate(original);
-		gameObject.transform.SetParent(component.transform);
-		gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-		gameObject.GetComponent<BattleParticles>().Target = component2;
-		GameObject gameObject2 = Object.Instantiate(original2);
-		gameObject2.transform.SetParent(component2.transform);
-		gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
-		Emitters.Add(gameObject.GetComponent<BattleParticles>());
-		Emitters.Add(gameObject2.GetComponent<BattleParticles>());
+		GameObject attackerEmitter = Object.Instantiate(attackerPrefab);
+		attackerEmitter.transform.SetParent(attackerPlace.transform);
+		attackerEmitter.transform.localPosition = new Vector3(0f, 0f, 0f);
+		attackerEmitter.GetComponent<BattleParticles>().Target = defenderPlace;
+		GameObject defenderEmitter = Object.Instantiate(defenderPrefab);
+		defenderEmitter.transform.SetParent(defenderPlace.transform);
+		defenderEmitter.transform.localPosition = new Vector3(0f, 0f, 0f);
+		Emitters.Add(attackerEmitter.GetComponent<BattleParticles>());
+		Emitters.Add(defenderEmitter.GetComponent<BattleParticles>());
 	}
 
 	public void LetLeave(Corps corps)
@@ -108,89 +108,89 @@ public class Battle : MonoBehaviour, XMLManageable
 			{
 				continue;
 			}
-			float num = 0f;
+			float damage = 0f;
 			if (randomAbleDivision.HardTarget)
 			{
-				num = division.HardAttack * Random.Range(0.75f, 1.25f);
+				damage = division.HardAttack * Random.Range(0.75f, 1.25f);
 			}
 			else
 			{
-				num = division.SoftAttack * Random.Range(0.75f, 1.25f);
+				damage = division.SoftAttack * Random.Range(0.75f, 1.25f);
 			}
-			if (num == 0f)
+			if (damage == 0f)
 			{
-				num = 0.1f;
+				damage = 0.1f;
 			}
-			float num2 = num * 0.1f;
-			num *= division.OwnedBy.Research.OffensiveFactor;
+			float minimumDamage = damage * 0.1f;
+			damage *= division.OwnedBy.Research.OffensiveFactor;
 			if (Attackers.Contains(corps))
 			{
-				num -= randomAbleDivision.Defense;
+				damage -= randomAbleDivision.Defense;
 			}
 			if (Defenders.Contains(corps))
 			{
-				num -= randomAbleDivision.StaticDefense;
+				damage -= randomAbleDivision.StaticDefense;
 			}
-			if (num > 0f)
+			if (damage > 0f)
 			{
-				num *= 1f - (randomAbleDivision.OwnedBy.Research.DefensiveFactor - 1f);
+				damage *= 1f - (randomAbleDivision.OwnedBy.Research.DefensiveFactor - 1f);
 			}
 			else
 			{
-				num *= randomAbleDivision.OwnedBy.Research.DefensiveFactor;
+				damage *= randomAbleDivision.OwnedBy.Research.DefensiveFactor;
 			}
-			if (num < num2)
+			if (damage < minimumDamage)
 			{
-				if (num >= 0f)
+				if (damage >= 0f)
 				{
-					num = num2;
+					damage = minimumDamage;
 				}
 				else
 				{
-					float num3 = Mathf.Abs(num);
-					num = num2 * Mathf.Pow(0.985f, num3);
+					float excessDefense = Mathf.Abs(damage);
+					damage = minimumDamage * Mathf.Pow(0.985f, excessDefense);
 				}
 			}
-			num *= Mathf.Clamp01(sender.OwnedBy.Industry.GetRealSuppliesRatio());
+			damage *= Mathf.Clamp01(sender.OwnedBy.Industry.GetRealSuppliesRatio());
 			if (division.UsesOil)
 			{
-				num *= Mathf.Clamp01(sender.OwnedBy.Industry.GetRealSuppliesOilRatio());
+				damage *= Mathf.Clamp01(sender.OwnedBy.Industry.GetRealSuppliesOilRatio());
 			}
 			if (Defenders.Contains(corps))
 			{
-				num *= Mathf.Pow(0.66f, randomAbleDivision.transform.parent.GetComponent<Corps>().GetPlace().EnhancementFortress.Level);
+				damage *= Mathf.Pow(0.66f, randomAbleDivision.transform.parent.GetComponent<Corps>().GetPlace().EnhancementFortress.Level);
 				Province place = corps.GetPlace();
 				if (place.Terrain.Forest)
 				{
-					num *= 1f + (1f - randomAbleDivision.BonusDefForest);
+					damage *= 1f + (1f - randomAbleDivision.BonusDefForest);
 				}
 				if (place.Terrain.Desert)
 				{
-					num *= 1f + (1f - randomAbleDivision.BonusDefDesert);
+					damage *= 1f + (1f - randomAbleDivision.BonusDefDesert);
 				}
 				if (place.Terrain.Mountains)
 				{
-					num *= 1f + (1f - randomAbleDivision.BonusDefMountains);
+					damage *= 1f + (1f - randomAbleDivision.BonusDefMountains);
 				}
 				if (place.Terrain.Plane)
 				{
-					num *= 1f + (1f - randomAbleDivision.BonusDefPlane);
+					damage *= 1f + (1f - randomAbleDivision.BonusDefPlane);
 				}
 				if (!place.Terrain.Water && sender.GetPlace().Terrain.Water)
 				{
-					num *= 0.1f;
+					damage *= 0.1f;
 				}
-				num *= Mathf.Pow(1.25f, corps.CountAttackingDirections() - 1);
+				damage *= Mathf.Pow(1.25f, corps.CountAttackingDirections() - 1);
 			}
 			if (sender.OwnedBy.Industry.GetRealSuppliesRatio() == 0f)
 			{
-				num = 0f;
+				damage = 0f;
 			}
 			if (division.UsesOil && sender.OwnedBy.Industry.GetRealSuppliesOilRatio() == 0f)
 			{
-				num = 0f;
+				damage = 0f;
 			}
-			randomAbleDivision.Organisation -= num;
+			randomAbleDivision.Organisation -= damage;
 			if (randomAbleDivision.Organisation < 0f)
 			{
 				randomAbleDivision.Organisation = 0f;
@@ -233,13 +233,13 @@ public class Battle : MonoBehaviour, XMLManageable
 
 	public void DestroySelf()
 	{
-		foreach (Corps item in new List<Corps>(Defenders))
+		foreach (Corps defender in new List<Corps>(Defenders))
 		{
-			LetLeave(item);
+			LetLeave(defender);
 		}
-		foreach (Corps item2 in new List<Corps>(Attackers))
+		foreach (Corps attacker in new List<Corps>(Attackers))
 		{
-			LetLeave(item2);
+			LetLeave(attacker);
 		}
 		Defenders.Clear();
 		Attackers.Clear();
@@ -289,35 +289,35 @@ public class Battle : MonoBehaviour, XMLManageable
 
 	public XmlElement GetXMLElement(XmlDocument document)
 	{
-		XmlElement xmlElement = document.CreateElement("battle");
-		XmlElement xmlElement2 = document.CreateElement("attackingCorps");
-		xmlElement.AppendChild(xmlElement2);
+		XmlElement battleElement = document.CreateElement("battle");
+		XmlElement attackingElement = document.CreateElement("attackingCorps");
+		battleElement.AppendChild(attackingElement);
 		foreach (Corps attacker in Attackers)
 		{
-			XmlElement xmlElement3 = document.CreateElement("corps");
-			xmlElement3.SetAttribute("uid", attacker.GetComponent<UIDContainer>().UID);
-			xmlElement2.AppendChild(xmlElement3);
+			XmlElement corpsElement = document.CreateElement("corps");
+			corpsElement.SetAttribute("uid", attacker.GetComponent<UIDContainer>().UID);
+			attackingElement.AppendChild(corpsElement);
 		}
-		XmlElement xmlElement4 = document.CreateElement("defendingCorps");
-		xmlElement.AppendChild(xmlElement4);
+		XmlElement defendingElement = document.CreateElement("defendingCorps");
+		battleElement.AppendChild(defendingElement);
 		foreach (Corps defender in Defenders)
 		{
-			XmlElement xmlElement5 = document.CreateElement("corps");
-			xmlElement5.SetAttribute("uid", defender.GetComponent<UIDContainer>().UID);
-			xmlElement4.AppendChild(xmlElement5);
+			XmlElement corpsElement = document.CreateElement("corps");
+			corpsElement.SetAttribute("uid", defender.GetComponent<UIDContainer>().UID);
+			defendingElement.AppendChild(corpsElement);
 		}
-		return xmlElement;
+		return battleElement;
 	}
 
 	public void ParseFromXML(XmlElement element)
 	{
-		foreach (XmlElement item in element.GetElementsByTagName("attackingCorps")[0].ChildNodes)
+		foreach (XmlElement corpsElement in element.GetElementsByTagName("attackingCorps")[0].ChildNodes)
 		{
-			LetJoinAsAttacker(WorldController.Instance.GetCorpsByUID(item.GetAttribute("uid")));
+			LetJoinAsAttacker(WorldController.Instance.GetCorpsByUID(corpsElement.GetAttribute("uid")));
 		}
-		foreach (XmlElement item2 in element.GetElementsByTagName("defendingCorps")[0].ChildNodes)
+		foreach (XmlElement corpsElement in element.GetElementsByTagName("defendingCorps")[0].ChildNodes)
 		{
-			LetJoinAsDefender(WorldController.Instance.GetCorpsByUID(item2.GetAttribute("uid")));
+			LetJoinAsDefender(WorldController.Instance.GetCorpsByUID(corpsElement.GetAttribute("uid")));
 		}
 	}
 }
