@@ -382,7 +382,7 @@ public class WorldController : MonoBehaviour, XMLManageable {
 
             for (int i = 0; i < borderPositions.Count; i++)
             {
-                GameObject border = Instantiate(PrefabBorder, province.transform.position, Quaternion.identity) as GameObject;
+                GameObject border = Instantiate(PrefabBorder, province.transform.position, Quaternion.identity);
                 border.transform.SetParent(province.transform);
 
                 // Set Transform (local coordinates)
@@ -1340,7 +1340,7 @@ public class WorldController : MonoBehaviour, XMLManageable {
 
                         prefab.GetComponent<SpriteRenderer>().color = color;
 
-                        float percentage = (float)j / (float)(waypoints - 1);
+                        float percentage = (float)j / (waypoints - 1);
                         prefab.transform.position = now.transform.position + difference * percentage;
                     }
                 }

@@ -67,10 +67,10 @@ public class WorldGenerator : MonoBehaviour
         worldController.WorldEffect = true;
         DetectProvinceNeighbours(true);
 
-        CreateTerrain(TerrainWaterPrefab, (int)(Amount_Of_Waters * (float)provincesCount), (int)Size_Min_Waters, (int)Size_Max_Waters);
-        CreateTerrain(TerrainForestPrefab, (int)(Amount_Of_Forests * (float)provincesCount), (int)Size_Min_Forests, (int)Size_Max_Forests);
-        CreateTerrain(TerrainMountainsPrefab, (int)(Amount_Of_Mountains * (float)provincesCount), (int)Size_Min_Mountains, (int)Size_Max_Mountains);
-        CreateTerrain(TerrainDesertPrefab, (int)(Amount_Of_Deserts * (float)provincesCount), (int)Size_Min_Deserts, (int)Size_Max_Deserts);
+        CreateTerrain(TerrainWaterPrefab, (int)(Amount_Of_Waters * provincesCount), (int)Size_Min_Waters, (int)Size_Max_Waters);
+        CreateTerrain(TerrainForestPrefab, (int)(Amount_Of_Forests * provincesCount), (int)Size_Min_Forests, (int)Size_Max_Forests);
+        CreateTerrain(TerrainMountainsPrefab, (int)(Amount_Of_Mountains * provincesCount), (int)Size_Min_Mountains, (int)Size_Max_Mountains);
+        CreateTerrain(TerrainDesertPrefab, (int)(Amount_Of_Deserts * provincesCount), (int)Size_Min_Deserts, (int)Size_Max_Deserts);
 
         CreateAllResources();
 
@@ -116,7 +116,7 @@ public class WorldGenerator : MonoBehaviour
             n.IncreaseResource(n.ResourceMetal, Mathf.Clamp(n.ResourceMetal.GetComponent<Resource>().ProductionPerRound * w.StartMetalPerIncome, 5, 100));
             n.IncreaseResource(n.ResourceOil, Mathf.Clamp(n.ResourceOil.GetComponent<Resource>().ProductionPerRound * w.StartOilPerIncome, 5, 100));
             n.IncreaseResource(n.ResourceMaterial, Mathf.Clamp(n.ResourceMaterial.GetComponent<Resource>().ProductionPerRound * w.StartMaterialPerIncome, 5, 100));
-            n.IncreaseResource(n.ResourceMoney, Mathf.Clamp((float)(country_provinces * WorldSettings.Instance.StartMoneyPerProvince), 5f, 100f));
+            n.IncreaseResource(n.ResourceMoney, Mathf.Clamp(country_provinces * WorldSettings.Instance.StartMoneyPerProvince, 5f, 100f));
         }
     }
 

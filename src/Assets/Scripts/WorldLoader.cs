@@ -94,7 +94,7 @@ public class WorldLoader : MonoBehaviour {
 	
 	private void LoadCorps(){
 		foreach (XmlElement el in xmlDoc.GetElementsByTagName("allCorps")[0].ChildNodes){
-			GameObject newCorps = (GameObject) Instantiate(MilitaryController.Instance.PrefabCorps);
+			GameObject newCorps = Instantiate(MilitaryController.Instance.PrefabCorps);
 			newCorps.GetComponent<Corps>().ParseFromXML(el);
 			WorldController.Instance.CorpsList.Add(newCorps.GetComponent<Corps>());
 		}
@@ -118,7 +118,7 @@ public class WorldLoader : MonoBehaviour {
 	private void LoadContracts(){
 		foreach(XmlElement el in xmlDoc.GetElementsByTagName("contracts")[0].ChildNodes){
 			GameObject prefab = WorldController.Instance.GetContractPrefab(el.GetAttribute("name").Replace('_',' '));
-			GameObject newCont = (GameObject) Object.Instantiate(prefab);
+			GameObject newCont = Object.Instantiate(prefab);
 			newCont.transform.SetParent(WorldController.Instance.ContainerContracts.transform);
 			newCont.GetComponent<ContractGeneral>().ParseFromXML(el);
 
