@@ -99,12 +99,12 @@ public class Battle : MonoBehaviour, XMLManageable
 			{
 				corps = GetRandomAbleCorps(Attackers);
 			}
-			if (!(corps != null))
+			if (corps == null)
 			{
 				continue;
 			}
 			Division randomAbleDivision = GetRandomAbleDivision(corps);
-			if (!(randomAbleDivision != null))
+			if (randomAbleDivision == null)
 			{
 				continue;
 			}
