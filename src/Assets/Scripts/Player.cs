@@ -121,23 +121,23 @@ public class Player : MonoBehaviour, XMLManageable {
             }
         }
 
-        GameObject temp = new GameObject("temp");
-        temp.AddComponent<OrderProtectBorders>();
-        temp.AddComponent<OrderProtectBordersTo>();
-        temp.AddComponent<OrderProtectBeaches>();
-        temp.AddComponent<OrderCentralizeTroops>();
+        GameObject orderTemplates = new GameObject("temp");
+        orderTemplates.AddComponent<OrderProtectBorders>();
+        orderTemplates.AddComponent<OrderProtectBordersTo>();
+        orderTemplates.AddComponent<OrderProtectBeaches>();
+        orderTemplates.AddComponent<OrderCentralizeTroops>();
 
         foreach(XmlElement curOrd in element.GetElementsByTagName("orders")[0].ChildNodes) {
-            foreach(StrategicOrder tempOrder in temp.GetComponents<StrategicOrder>()) {
-                if (tempOrder.GetType().ToString() == curOrd.Name) {
-                    StrategicOrder newOrder = (StrategicOrder)gameObject.AddComponent(tempOrder.GetType());
+            foreach(StrategicOrder template in orderTemplates.GetComponents<StrategicOrder>()) {
+                if (template.GetType().ToString() == curOrd.Name) {
+                    StrategicOrder newOrder = (StrategicOrder)gameObject.AddComponent(template.GetType());
                     newOrder.ParseFromXML(curOrd);
                     break;
                 }
             }
         }
 
-        Destroy(temp);
+        Destroy(orderTemplates);
 
         Tutorials.ParseFromXML((XmlElement)element.GetElementsByTagName("help")[0]);
     }
