@@ -279,7 +279,7 @@ public class WorldGenerator : MonoBehaviour
             if (!p.Terrain.Water)
                 provinces.Add(p);
         }
-        int provincesCountt = provinces.Count;
+        int landProvincesCount = provinces.Count;
 
         for (int i = 0; i < amountNations; i++)
         {
@@ -293,7 +293,7 @@ public class WorldGenerator : MonoBehaviour
                 worldController.SetProvinceController(startingProvince, n, true);
                 provinces.Remove(startingProvince);
 
-                int nationStartingProvinces = provincesCountt / amountNations;
+                int nationStartingProvinces = landProvincesCount / amountNations;
                 if (nationStartingProvinces > 1)
                 {
                     int amountProvinces = UnityEngine.Random.Range(Convert.ToInt32(nationStartingProvinces * 0.25f), nationStartingProvinces) - 1;
@@ -872,15 +872,15 @@ public class WorldGenerator : MonoBehaviour
                             //Colliders
 
                             Destroy(master.gameObject.GetComponent<PolygonCollider2D>());
-                            CircleCollider2D temp1 = master.gameObject.AddComponent<CircleCollider2D>();
-                            CircleCollider2D temp2 = master.gameObject.AddComponent<CircleCollider2D>();
-                            CircleCollider2D temp3 = master.gameObject.AddComponent<CircleCollider2D>();
-                            temp1.offset = new Vector2(0, 0.15f);
-                            temp1.radius = 0.25f;
-                            temp2.offset = new Vector2(-0.25f, -0.18f);
-                            temp2.radius = 0.26f;
-                            temp3.offset = new Vector2(0.25f, -0.18f);
-                            temp3.radius = 0.26f;
+                            CircleCollider2D topCollider = master.gameObject.AddComponent<CircleCollider2D>();
+                            CircleCollider2D leftCollider = master.gameObject.AddComponent<CircleCollider2D>();
+                            CircleCollider2D rightCollider = master.gameObject.AddComponent<CircleCollider2D>();
+                            topCollider.offset = new Vector2(0, 0.15f);
+                            topCollider.radius = 0.25f;
+                            leftCollider.offset = new Vector2(-0.25f, -0.18f);
+                            leftCollider.radius = 0.26f;
+                            rightCollider.offset = new Vector2(0.25f, -0.18f);
+                            rightCollider.radius = 0.26f;
                         }
                     }
                 }
