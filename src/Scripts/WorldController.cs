@@ -1038,9 +1038,9 @@ public class WorldController : MonoBehaviour, XMLManageable {
     #region Other Methods
     public void CreateInfoMessage(string content, bool hideIfPlayerIsRelated, bool showAsNewsItem, params Nation[] nations)
     {
-        GameObject prefab = Instantiate(PrefabInfoMessage);
-        prefab.transform.SetParent(this.transform);
-        InfoMessage msg = prefab.GetComponent<InfoMessage>();
+        GameObject infoObject = Instantiate(PrefabInfoMessage);
+        infoObject.transform.SetParent(this.transform);
+        InfoMessage msg = infoObject.GetComponent<InfoMessage>();
         msg.HideIfPlayerIsRelated = hideIfPlayerIsRelated;
         msg.Content = content;
         msg.RelatedNations.AddRange(nations);
@@ -1096,7 +1096,7 @@ public class WorldController : MonoBehaviour, XMLManageable {
     }
     public void DeleteProvince(IEnumerable<Province> provinces)
     {
-        GameObject temp = new GameObject("todelete");
+        GameObject toDelete = new GameObject("todelete");
         foreach (Province prov in provinces)
         {
             foreach (Nation nat in Nations)
@@ -1111,10 +1111,10 @@ public class WorldController : MonoBehaviour, XMLManageable {
             Provinces.Remove(prov);
             allWaters.Remove(prov);
 			
-            prov.transform.SetParent(temp.transform);
+            prov.transform.SetParent(toDelete.transform);
         }
 
-        Destroy(temp);
+        Destroy(toDelete);
     }
     public void DeleteProvince(Province prov)
     {
@@ -1321,27 +1321,27 @@ public class WorldController : MonoBehaviour, XMLManageable {
 
                     for (int j = 1; j < waypoints; j++)
                     {
-                        GameObject prefab = Instantiate(PrefabWaypoint);
-                        prefab.GetComponent<Waypoint>().LinkedCorps = corps;
-                        prefab.SetActive(true);
-                        prefab.transform.SetParent(ContainerWaypoints.transform);
+                        GameObject waypoint = Instantiate(PrefabWaypoint);
+                        waypoint.GetComponent<Waypoint>().LinkedCorps = corps;
+                        waypoint.SetActive(true);
+                        waypoint.transform.SetParent(ContainerWaypoints.transform);
 
                         if (j == waypoints - 1 && i == path.Count - 2)
                         {
-                            prefab.GetComponent<SpriteRenderer>().sprite = prefab.GetComponent<Waypoint>().SpriteArrow;
-                            prefab.transform.localScale = new Vector3(0.5f, 0.5f, 1);
+                            waypoint.GetComponent<SpriteRenderer>().sprite = waypoint.GetComponent<Waypoint>().SpriteArrow;
+                            waypoint.transform.localScale = new Vector3(0.5f, 0.5f, 1);
                             Vector3 dif = difference.normalized;
                             float angle = Vector3.Angle(dif, Vector2.up);
                             if (dif.x > 0)
-                                prefab.transform.Rotate(0, 0, -angle);
+                                waypoint.transform.Rotate(0, 0, -angle);
                             else
-                                prefab.transform.Rotate(0, 0, angle);
+                                waypoint.transform.Rotate(0, 0, angle);
                         }
 
-                        prefab.GetComponent<SpriteRenderer>().color = color;
+                        waypoint.GetComponent<SpriteRenderer>().color = color;
 
                         float percentage = (float)j / (waypoints - 1);
-                        prefab.transform.position = now.transform.position + difference * percentage;
+                        waypoint.transform.position = now.transform.position + difference * percentage;
                     }
                 }
             }
