@@ -114,29 +114,29 @@ public class Corps : MonoBehaviour, XMLManageable {
 	}
 
 	public bool IsInBattleDefender() {
-		bool found1 = false;
-		bool found2 = false;
+		bool isDefender = false;
+		bool isAttacker = false;
 		foreach(Battle b in InBattles) {
 			if (b.Defenders.Contains(this))
-				found1 = true;
+				isDefender = true;
 			if (b.Attackers.Contains(this))
-				found2 = true;
+				isAttacker = true;
 		}
 
-		return found1 && !found2;
+		return isDefender && !isAttacker;
 	}
 
 	public bool IsInBattleAttacker() {
-		bool found1 = false;
-		bool found2 = false;
+		bool isDefender = false;
+		bool isAttacker = false;
 		foreach(Battle b in InBattles) {
 			if (b.Defenders.Contains(this))
-				found1 = true;
+				isDefender = true;
 			if (b.Attackers.Contains(this))
-				found2 = true;
+				isAttacker = true;
 		}
 
-		return !found1 && found2;
+		return !isDefender && isAttacker;
 	}
 
 	public bool IsInBattle() {
