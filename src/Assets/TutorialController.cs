@@ -58,8 +58,8 @@ public class TutorialController : MonoBehaviour, XMLManageable
 			}
 
 			if (showableTips.Count > 0) {
-				var c = showableTips [UnityEngine.Random.Range (0, showableTips.Count)];
-				c.ShowIfPossible ();
+				var tip = showableTips [UnityEngine.Random.Range (0, showableTips.Count)];
+				tip.ShowIfPossible ();
 			}
 		}
 	}
@@ -89,9 +89,9 @@ public class TutorialController : MonoBehaviour, XMLManageable
 
 			if (WorldController.Instance.Round > 15) {
 				float techs = 0.0f;
-				foreach(var i in p.Research.Technologies)
+				foreach(var tech in p.Research.Technologies)
 				{
-					techs += i.GetComponent<Technology> ().Level;
+					techs += tech.GetComponent<Technology> ().Level;
 				}
 				if(techs <= 1.0f)
 				{
@@ -109,11 +109,11 @@ public class TutorialController : MonoBehaviour, XMLManageable
 
 	private HelpAdvice GetTutorial(string id)
 	{
-		foreach (HelpAdvice kan in Tutorials) 
+		foreach (HelpAdvice tutorial in Tutorials) 
 		{
-			if (kan.ID == id) 
+			if (tutorial.ID == id) 
 			{
-				return kan;
+				return tutorial;
 			}
 		}
 		return null;
@@ -145,14 +145,14 @@ public class TutorialController : MonoBehaviour, XMLManageable
     {
         Active = bool.Parse(element.GetAttribute("active"));
 
-		int a = 0;
+		int index = 0;
         foreach (XmlElement e in element.GetElementsByTagName("tips")[0].ChildNodes)
         {
-			if (Tips.Count >= a + 1) 
+			if (Tips.Count >= index + 1) 
 			{
-				Tips [a].ParseFromXML (e);
+				Tips [index].ParseFromXML (e);
 			}
-			a++;
+			index++;
         }
 
         foreach (XmlElement e in element.GetElementsByTagName("tuts")[0].ChildNodes)
