@@ -56,9 +56,9 @@ public class MilitaryController : MonoBehaviour {
                     {
                         if (!corps.OldPlace.Terrain.Water)
                         {
-                            foreach (var corps1 in corpsList)
+                            foreach (var otherCorps in corpsList)
                             {
-                                if (corps1.OldPlace.Terrain.Water && corps.OwnedBy != corps1.OwnedBy && corps1.OwnedBy.Diplomacy.HasPendingOrActive<ContractWar>(corps1.OwnedBy, corps.OwnedBy))
+                                if (otherCorps.OldPlace.Terrain.Water && corps.OwnedBy != otherCorps.OwnedBy && otherCorps.OwnedBy.Diplomacy.HasPendingOrActive<ContractWar>(otherCorps.OwnedBy, corps.OwnedBy))
                                 {
                                     corps.transform.SetParent(corps.OldPlace.transform);
                                     corps.OnEnteringLand();
@@ -120,7 +120,7 @@ public class MilitaryController : MonoBehaviour {
                 var corpsList = prov.GetCorps();
 
                 List<Corps> invaders = new List<Corps>();
-                List<Corps> aList = new List<Corps>();
+                List<Corps> arrivingCorps = new List<Corps>();
 
                 HashSet<Nation> agg = new HashSet<Nation>();
                 HashSet<Nation> def = new HashSet<Nation>();
@@ -135,7 +135,7 @@ public class MilitaryController : MonoBehaviour {
                     }
                     else
                     {
-                        aList.Add(corps);
+                        arrivingCorps.Add(corps);
                     }
                 }
 
@@ -181,7 +181,7 @@ public class MilitaryController : MonoBehaviour {
                         {
                             if (!invaderNations.Contains(corps.OwnedBy))
                             {
-                                foreach (var defender in aList)
+                                foreach (var defender in arrivingCorps)
                                 {
                                     if (corps.OwnedBy.Diplomacy.HasPendingOrActive<ContractWar>(corps.OwnedBy, defender.OwnedBy))
                                     {
@@ -203,11 +203,11 @@ public class MilitaryController : MonoBehaviour {
                         }
                     }
                 }
-                else if (aList.Count > 0)
+                else if (arrivingCorps.Count > 0)
                 {
                     if (agg.Count == 0) // Prefer original owner
                     {
-                        foreach (var corps in aList)
+                        foreach (var corps in arrivingCorps)
                         {
                             if (corps.OwnedBy == prov.OwnedBy && !agg.Contains(corps.OwnedBy))
                             {
@@ -224,7 +224,7 @@ public class MilitaryController : MonoBehaviour {
 
                     if (agg.Count == 0) // If no original owner, prefer controlling nation
                     {
-                        foreach (var corps in aList)
+                        foreach (var corps in arrivingCorps)
                         {
                             if (corps.OwnedBy == prov.ControlledBy && !agg.Contains(corps.OwnedBy))
                             {
@@ -241,11 +241,11 @@ public class MilitaryController : MonoBehaviour {
                     if (agg.Count == 0) // Prefer any invader nation
                     {
                         var invaderNations = new List<Nation>();
-                        foreach (var corps in aList)
+                        foreach (var corps in arrivingCorps)
                         {
                             if (!invaderNations.Contains(corps.OwnedBy))
                             {
-                                foreach (var defender in aList)
+                                foreach (var defender in arrivingCorps)
                                 {
                                     if (corps.OwnedBy.Diplomacy.HasPendingOrActive<ContractWar>(corps.OwnedBy, defender.OwnedBy))
                                     {
@@ -270,7 +270,7 @@ public class MilitaryController : MonoBehaviour {
 
                 if (agg.Count > 0)
                 {
-                    foreach (var corps in aList)
+                    foreach (var corps in arrivingCorps)
                     {
                         if (defLibera.Diplomacy.HasPendingOrActive<ContractWar>(defLibera, corps.OwnedBy) && corps.OwnedBy != defLibera && !def.Contains(corps.OwnedBy))
                         {
@@ -324,7 +324,7 @@ public class MilitaryController : MonoBehaviour {
                     {
                         if (!def.Contains(corps.OwnedBy) && !agg.Contains(corps.OwnedBy))
                         {
-                            if (aList.Contains(corps))
+                            if (arrivingCorps.Contains(corps))
                             {
                                 if (corps.OldPlace.Terrain.Water && !corps.GetPlace().Terrain.Water)
                                 {
