@@ -383,7 +383,7 @@ public class Province : MonoBehaviour, XMLManageable
 
         if (Fogged == false)
         {
-            Corps cP = null;
+            Corps symbolCorps = null;
             Corps bD = null;
             int maxCount = -1;
             int divisionsSum = 0;
@@ -412,9 +412,9 @@ public class Province : MonoBehaviour, XMLManageable
                             }
                         }
                     }
-                    if (cP == null || equalsCount > maxCount)
+                    if (symbolCorps == null || equalsCount > maxCount)
                     {
-                        cP = corps;
+                        symbolCorps = corps;
                         maxCount = equalsCount;
                     }
                     divisionsSum += corps.Divisions.Count;
@@ -430,7 +430,7 @@ public class Province : MonoBehaviour, XMLManageable
                 }
                 else
                 {
-                    rightArmy = cP.ArmySymbol;
+                    rightArmy = symbolCorps.ArmySymbol;
                 }
 
                 if (rightArmy.gameObject.activeSelf == false)
