@@ -49,8 +49,8 @@ public class Buildable : MonoBehaviour, XMLManageable
 		{
 			return;
 		}
-		Province provinceByUID = WorldController.Instance.GetProvinceByUID(element.GetAttribute("linkedProvince"));
-		foreach (ProvinceEnhancement enhancement in provinceByUID.GetEnhancements())
+		Province linkedProvince = WorldController.Instance.GetProvinceByUID(element.GetAttribute("linkedProvince"));
+		foreach (ProvinceEnhancement enhancement in linkedProvince.GetEnhancements())
 		{
 			if (enhancement.GetComponent<Buildable>().BuildName == BuildName)
 			{
