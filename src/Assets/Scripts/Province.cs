@@ -1033,15 +1033,15 @@ public class Province : MonoBehaviour, XMLManageable
             {
                 GetComponent<SpriteRenderer>().sortingOrder = 0;
                 Destroy(gameObject.GetComponent<PolygonCollider2D>());
-                CircleCollider2D cc = gameObject.AddComponent<CircleCollider2D>();
-                CircleCollider2D fRR = gameObject.AddComponent<CircleCollider2D>();
-                CircleCollider2D fLR = gameObject.AddComponent<CircleCollider2D>();
-                cc.offset = new Vector2(0f, 0.15f);
-                cc.radius = 0.25f;
-                fRR.offset = new Vector2(-0.25f, -0.18f);
-                fRR.radius = 0.26f;
-                fLR.offset = new Vector2(0.25f, -0.18f);
-                fLR.radius = 0.26f;
+                CircleCollider2D topCollider = gameObject.AddComponent<CircleCollider2D>();
+                CircleCollider2D leftCollider = gameObject.AddComponent<CircleCollider2D>();
+                CircleCollider2D rightCollider = gameObject.AddComponent<CircleCollider2D>();
+                topCollider.offset = new Vector2(0f, 0.15f);
+                topCollider.radius = 0.25f;
+                leftCollider.offset = new Vector2(-0.25f, -0.18f);
+                leftCollider.radius = 0.26f;
+                rightCollider.offset = new Vector2(0.25f, -0.18f);
+                rightCollider.radius = 0.26f;
             }
         }
 
