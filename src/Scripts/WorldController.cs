@@ -1126,8 +1126,8 @@ public class WorldController : MonoBehaviour, XMLManageable {
         foreach (Nation nat in NationsOwnedProvinces.Keys)
             NationsOwnedProvinces[nat].Remove(prov);
 
-        foreach (Province prov2 in Provinces)
-            prov2.Neighbours.Remove(prov);
+        foreach (Province provNeighbour in Provinces)
+            provNeighbour.Neighbours.Remove(prov);
 
         Destroy(prov.gameObject);
     }
