@@ -7,21 +7,21 @@ public class AIResearch : AIAbstract
 
 	public override void DoNextRound()
 	{
-		float num = 0.33f;
+		float researchShare = 0.33f;
 		if (GetNation().HasGlobalAim<AimHighTechState>())
 		{
-			num = 0.5f;
+			researchShare = 0.5f;
 		}
 		if (GetNation().HasGlobalAim<AimLowTechState>())
 		{
-			num = 0.15f;
+			researchShare = 0.15f;
 		}
 		if (GetNation().Diplomacy.CountActiveContracts<ContractWar>() > 0)
 		{
-			num = 0f;
+			researchShare = 0f;
 		}
-		Resource component = GetNation().ResourceMoney.GetComponent<Resource>();
-		Money = (component.Amount + component.ProductionPerRound) * num;
+		Resource money = GetNation().ResourceMoney.GetComponent<Resource>();
+		Money = (money.Amount + money.ProductionPerRound) * researchShare;
 		Money -= GetNation().Research.GetFinalCosts();
 		if (!(Money <= 0f))
 		{
@@ -40,37 +40,37 @@ public class AIResearch : AIAbstract
 
 	private void DoResearch(float chanceForMilitary)
 	{
-		List<Technology> list = new List<Technology>();
-		List<Technology> list2 = new List<Technology>();
-		list.Add(GetNation().Research.GetTech<TechInfantry>());
-		list.Add(GetNation().Research.GetTech<TechVehicles>());
-		list.Add(GetNation().Research.GetTech<TechMilitaryEdTraining>());
-		list.Add(GetNation().Research.GetTech<TechSupplySystem>());
-		list.Add(GetNation().Research.GetTech<TechOffensive>());
-		list.Add(GetNation().Research.GetTech<TechDefensive>());
-		list.Add(GetNation().Research.GetTech<TechDefPlane>());
-		list.Add(GetNation().Research.GetTech<TechDefForest>());
-		list.Add(GetNation().Research.GetTech<TechDefMountains>());
-		list.Add(GetNation().Research.GetTech<TechDefDesert>());
-		list.Add(GetNation().Research.GetTech<TechCamouflage>());
-		list.Add(GetNation().Research.GetTech<TechICBM>());
-		list2.Add(GetNation().Research.GetTech<TechEarlyIndustry>());
-		list2.Add(GetNation().Research.GetTech<TechAdvancedIndustry>());
-		list2.Add(GetNation().Research.GetTech<TechMetal>());
-		list2.Add(GetNation().Research.GetTech<TechOil>());
-		list2.Add(GetNation().Research.GetTech<TechMaterial>());
-		foreach (Technology item in new List<Technology>(list2))
+		List<Technology> militaryTechs = new List<Technology>();
+		List<Technology> economyTechs = new List<Technology>();
+		militaryTechs.Add(GetNation().Research.GetTech<TechInfantry>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechVehicles>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechMilitaryEdTraining>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechSupplySystem>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechOffensive>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechDefensive>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechDefPlane>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechDefForest>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechDefMountains>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechDefDesert>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechCamouflage>());
+		militaryTechs.Add(GetNation().Research.GetTech<TechICBM>());
+		economyTechs.Add(GetNation().Research.GetTech<TechEarlyIndustry>());
+		economyTechs.Add(GetNation().Research.GetTech<TechAdvancedIndustry>());
+		economyTechs.Add(GetNation().Research.GetTech<TechMetal>());
+		economyTechs.Add(GetNation().Research.GetTech<TechOil>());
+		economyTechs.Add(GetNation().Research.GetTech<TechMaterial>());
+		foreach (Technology tech in new List<Technology>(economyTechs))
 		{
-			if (item.Active || item.Locked || item.Level == item.MaxLevel)
+			if (tech.Active || tech.Locked || tech.Level == tech.MaxLevel)
 			{
-				list2.Remove(item);
+				economyTechs.Remove(tech);
 			}
 		}
-		foreach (Technology item2 in new List<Technology>(list))
+		foreach (Technology tech in new List<Technology>(militaryTechs))
 		{
-			if (item2.Active || item2.Locked || item2.Level == item2.MaxLevel)
+			if (tech.Active || tech.Locked || tech.Level == tech.MaxLevel)
 			{
-				list.Remove(item2);
+				militaryTechs.Remove(tech);
 			}
 		}
 		while (Money > 0f)
@@ -78,22 +78,22 @@ public class AIResearch : AIAbstract
 			Technology technology = null;
 			if (Random.Range(0f, 1f) < chanceForMilitary)
 			{
-				if (list.Count > 0)
+				if (militaryTechs.Count > 0)
 				{
-					technology = list[Random.Range(0, list.Count)];
+					technology = militaryTechs[Random.Range(0, militaryTechs.Count)];
 				}
-				else if (list2.Count > 0)
+				else if (economyTechs.Count > 0)
 				{
-					technology = list2[Random.Range(0, list2.Count)];
+					technology = economyTechs[Random.Range(0, economyTechs.Count)];
 				}
 			}
-			else if (list2.Count > 0)
+			else if (economyTechs.Count > 0)
 			{
-				technology = list2[Random.Range(0, list2.Count)];
+				technology = economyTechs[Random.Range(0, economyTechs.Count)];
 			}
-			else if (list.Count > 0)
+			else if (militaryTechs.Count > 0)
 			{
-				technology = list[Random.Range(0, list.Count)];
+				technology = militaryTechs[Random.Range(0, militaryTechs.Count)];
 			}
 			if (technology != null)
 			{
@@ -102,13 +102,13 @@ public class AIResearch : AIAbstract
 					technology.Active = true;
 					Money -= technology.MoneyCostsPerRound;
 				}
-				if (list2.Contains(technology))
+				if (economyTechs.Contains(technology))
 				{
-					list2.Remove(technology);
+					economyTechs.Remove(technology);
 				}
-				if (list.Contains(technology))
+				if (militaryTechs.Contains(technology))
 				{
-					list.Remove(technology);
+					militaryTechs.Remove(technology);
 				}
 				continue;
 			}
