@@ -11,12 +11,6 @@ public class AITrading : AIAbstract
 
 	private Dictionary<Resource, float> ToBuyAmount;
 
-	private bool ToSellCleared;
-
-	private bool ToBuyCleared;
-
-	private bool ToBuyAmountCleared;
-
 	private List<Resource> WannaHaves;
 
 	public override void Init()
@@ -41,8 +35,6 @@ public class AITrading : AIAbstract
 		ToSell.Clear();
 		ToBuy.Clear();
 		ToBuyAmount.Clear();
-		ToBuyCleared = false;
-		ToBuyAmountCleared = false;
 		AvgAmount = 0f;
 		foreach (Resource tradableResources_Internal in GetNation().GetTradableResources_Internal())
 		{
@@ -60,17 +52,7 @@ public class AITrading : AIAbstract
 		{
 			if (tradableResources_Internal3.Amount < AvgAmount)
 			{
-				if (!ToBuyCleared)
-				{
-					ToBuy.Clear();
-					ToBuyCleared = true;
-				}
 				ToBuy.Add(tradableResources_Internal3);
-				if (!ToBuyAmountCleared)
-				{
-					ToBuyAmount.Clear();
-					ToBuyAmountCleared = true;
-				}
 				ToBuyAmount.Add(tradableResources_Internal3, AvgAmount - tradableResources_Internal3.Amount);
 			}
 		}
