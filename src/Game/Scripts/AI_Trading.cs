@@ -36,24 +36,24 @@ public class AITrading : AIAbstract
 		ToBuy.Clear();
 		ToBuyAmount.Clear();
 		AvgAmount = 0f;
-		foreach (Resource tradableResources_Internal in GetNation().GetTradableResources_Internal())
+		foreach (Resource resource in GetNation().GetTradableResources_Internal())
 		{
-			AvgAmount += tradableResources_Internal.Amount;
+			AvgAmount += resource.Amount;
 		}
 		AvgAmount /= (float)GetNation().GetTradableResources_Internal().Count;
-		foreach (Resource tradableResources_Internal2 in GetNation().GetTradableResources_Internal())
+		foreach (Resource resource in GetNation().GetTradableResources_Internal())
 		{
-			if (tradableResources_Internal2.ProductionPerRound > 0f && tradableResources_Internal2.Amount > 0f)
+			if (resource.ProductionPerRound > 0f && resource.Amount > 0f)
 			{
-				ToSell.Add(tradableResources_Internal2);
+				ToSell.Add(resource);
 			}
 		}
-		foreach (Resource tradableResources_Internal3 in GetNation().GetTradableResources_Internal())
+		foreach (Resource resource in GetNation().GetTradableResources_Internal())
 		{
-			if (tradableResources_Internal3.Amount < AvgAmount)
+			if (resource.Amount < AvgAmount)
 			{
-				ToBuy.Add(tradableResources_Internal3);
-				ToBuyAmount.Add(tradableResources_Internal3, AvgAmount - tradableResources_Internal3.Amount);
+				ToBuy.Add(resource);
+				ToBuyAmount.Add(resource, AvgAmount - resource.Amount);
 			}
 		}
 	}
@@ -108,12 +108,12 @@ public class AITrading : AIAbstract
 			}
 			if (marketOffer == null)
 			{
-				MarketOffer marketOffer2 = MarketController.Instance.CreateOffer();
-				marketOffer2.Seller = seller;
-				marketOffer2.Offering = offering;
-				marketOffer2.MaxUnits = maxUnits;
-				marketOffer2.CostsPerUnit = costsPerUnit;
-				marketOffer2.WannaHave = wannaHave;
+				MarketOffer newOffer = MarketController.Instance.CreateOffer();
+				newOffer.Seller = seller;
+				newOffer.Offering = offering;
+				newOffer.MaxUnits = maxUnits;
+				newOffer.CostsPerUnit = costsPerUnit;
+				newOffer.WannaHave = wannaHave;
 			}
 		}
 	}
@@ -127,9 +127,9 @@ public class AITrading : AIAbstract
 		}
 		foreach (MarketOffer item in MarketController.Instance.GetFilteredExcept(GetNation(), GetNation()))
 		{
-			Resource resourceByName = GetNation().GetResourceByName(item.WannaHave.ResourceName);
-			Resource resourceByName2 = GetNation().GetResourceByName(item.Offering.ResourceName);
-			if (ToBuy.Contains(resourceByName2) && ToBuyAmount[resourceByName2] > 0f && ToSell.Contains(resourceByName))
+			Resource paidWith = GetNation().GetResourceByName(item.WannaHave.ResourceName);
+			Resource offered = GetNation().GetResourceByName(item.Offering.ResourceName);
+			if (ToBuy.Contains(offered) && ToBuyAmount[offered] > 0f && ToSell.Contains(paidWith))
 			{
 				if (list == null)
 				{
@@ -145,24 +145,24 @@ public class AITrading : AIAbstract
 		while (list.Count > 0)
 		{
 			MarketOffer marketOffer = list[Random.Range(0, list.Count)];
-			Resource resourceByName3 = GetNation().GetResourceByName(marketOffer.Offering.ResourceName);
-			float num = Mathf.Clamp(AvgAmount - resourceByName3.Amount, 0f, marketOffer.MaxUnits);
-			if (num > 0f && ToBuyAmount.ContainsKey(resourceByName3) && ToBuyAmount[resourceByName3] > 0f && ToBuy.Contains(resourceByName3))
+			Resource offered = GetNation().GetResourceByName(marketOffer.Offering.ResourceName);
+			float units = Mathf.Clamp(AvgAmount - offered.Amount, 0f, marketOffer.MaxUnits);
+			if (units > 0f && ToBuyAmount.ContainsKey(offered) && ToBuyAmount[offered] > 0f && ToBuy.Contains(offered))
 			{
 				marketOffer.Seller.UpdateNationalResourceAmount(marketOffer.Offering.ResourceName);
-				if (MarketController.Instance.CanBuy(marketOffer, num, GetNation(), updateBuyersRes: true, updateSellersRes: true))
+				if (MarketController.Instance.CanBuy(marketOffer, units, GetNation(), updateBuyersRes: true, updateSellersRes: true))
 				{
-					MarketController.Instance.LetBuy(marketOffer, num, GetNation());
-					ToBuyAmount[resourceByName3] -= num;
-					if (ToBuyAmount[resourceByName3] <= 0f)
+					MarketController.Instance.LetBuy(marketOffer, units, GetNation());
+					ToBuyAmount[offered] -= units;
+					if (ToBuyAmount[offered] <= 0f)
 					{
-						ToBuyAmount.Remove(resourceByName3);
-						ToBuy.Remove(resourceByName3);
+						ToBuyAmount.Remove(offered);
+						ToBuy.Remove(offered);
 					}
 					if (marketOffer.Seller == Player.Instance.Controlling)
 					{
-						string text = "We sold " + num.ToString("0.00") + " " + marketOffer.Offering.ResourceName + "\n";
-						text += "for " + num.ToString("0.00") + " " + marketOffer.WannaHave.ResourceName;
+						string text = "We sold " + units.ToString("0.00") + " " + marketOffer.Offering.ResourceName + "\n";
+						text += "for " + units.ToString("0.00") + " " + marketOffer.WannaHave.ResourceName;
 						WorldController.Instance.CreateInfoMessage(text, hideIfPlayerIsRelated: false, showAsNewsItem: true, GetNation());
 					}
 				}
