@@ -87,29 +87,29 @@ public class ContractPeace : ContractGeneral
             {
                 Province claimed = null;
                 Province wasEnemy = null;
-                int tmp3 = 0; //rating the enemy
-                int tmp4 = 0; //rating the emeny's owned land
+                int claimedRating = 0; //rating the enemy
+                int wasEnemyRating = 0; //rating the emeny's owned land
                 foreach (var p in WorldController.Instance.GetOwnedProvinces_Internal(acceptor))
                 {
                     if (p.ControlledBy == acceptor || p.ControlledBy == Initiator)
                     {
-                        int tmp1 = 0;
+                        int initiatorNeighbours = 0;
                         foreach (var n in p.Neighbours)
                         {
                             if (n.OwnedBy == Initiator && n.ControlledBy == Initiator)
-                                tmp1++;
+                                initiatorNeighbours++;
                         }
-                        if (tmp1 > 0)
+                        if (initiatorNeighbours > 0)
                         {
-                            if (tmp1 > tmp3)
+                            if (initiatorNeighbours > claimedRating)
                             {
                                 claimed = p;
-                                tmp3 = tmp1;
+                                claimedRating = initiatorNeighbours;
                             }
-                            if (tmp1 > tmp4 && p.ControlledBy == Initiator)
+                            if (initiatorNeighbours > wasEnemyRating && p.ControlledBy == Initiator)
                             {
                                 wasEnemy = p;
-                                tmp4 = tmp1;
+                                wasEnemyRating = initiatorNeighbours;
                             }
                         }
                     }

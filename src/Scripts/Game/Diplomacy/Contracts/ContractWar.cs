@@ -29,14 +29,14 @@ public class ContractWar : ContractGeneral
         {
             if (item != acceptor && item != Initiator)
             {
-                float tmp = RelationController.Instance.GetRelation(item, acceptor);
-                if (tmp > 0)
+                float relation = RelationController.Instance.GetRelation(item, acceptor);
+                if (relation > 0)
                 {
-                    RelationController.Instance.AddRelation(Initiator, item, -tmp * 0.25f);
+                    RelationController.Instance.AddRelation(Initiator, item, -relation * 0.25f);
                 }
-                else if (tmp < 0)
+                else if (relation < 0)
                 {
-                    RelationController.Instance.AddRelation(Initiator, item, Mathf.Abs(tmp) * 0.25f);
+                    RelationController.Instance.AddRelation(Initiator, item, Mathf.Abs(relation) * 0.25f);
                 }
             }
         }
