@@ -8,15 +8,15 @@ public class ContractAlliance : ContractGeneral
 
     public override bool CanBeSent(Nation sender, Nation receiver)
     {
-        bool val = base.CanBeSent(sender, receiver);
-        bool otherVal = false;
+        bool baseAllows = base.CanBeSent(sender, receiver);
+        bool thisAllows = false;
 
         if (!sender.Diplomacy.HasActive<ContractWar>(sender, receiver) && !sender.Diplomacy.HasActive<ContractAlliance>(sender, receiver)
             && !sender.Diplomacy.HasSentOffer<ContractAlliance>(receiver) && !sender.Diplomacy.HasSentOffer<ContractWar>(receiver)
             && !sender.Diplomacy.HasActive<ContractAlliance>() && !receiver.Diplomacy.HasActive<ContractAlliance>())
-            otherVal = true;
+            thisAllows = true;
 
-        return val && otherVal;
+        return baseAllows && thisAllows;
     }
 
     /// <summary>

@@ -31,13 +31,13 @@ public class ContractGift : ContractGeneral
 
     public override bool CanBeSent(Nation sender, Nation receiver)
     {
-        bool val = base.CanBeSent(sender, receiver);
-        bool otherVal = false;
+        bool baseAllows = base.CanBeSent(sender, receiver);
+        bool thisAllows = false;
 
         if (!sender.Diplomacy.HasActive<ContractWar>(sender, receiver) && !sender.Diplomacy.HasActive<ContractGift>(sender, receiver)
             && !sender.Diplomacy.HasSentOffer<ContractWar>(receiver) && !sender.Diplomacy.HasSentOffer<ContractGift>(receiver))
-            otherVal = true;
+            thisAllows = true;
 
-        return val && otherVal;
+        return baseAllows && thisAllows;
     }
 }

@@ -388,12 +388,12 @@ public class ContractPeace : ContractGeneral
 
     public override bool CanBeSent(Nation sender, Nation receiver)
     {
-        bool val = base.CanBeSent(sender, receiver);
-        bool otherVal = false;
+        bool baseAllows = base.CanBeSent(sender, receiver);
+        bool thisAllows = false;
 
         if (sender.Diplomacy.HasActive<ContractWar>(sender, receiver) && !sender.Diplomacy.HasSentOffer<ContractPeace>(receiver))
-            otherVal = true;
+            thisAllows = true;
 
-        return val && otherVal;
+        return baseAllows && thisAllows;
     }
 }

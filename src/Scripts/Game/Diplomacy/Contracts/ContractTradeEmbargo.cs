@@ -18,13 +18,13 @@ public class ContractTradeEmbargo : ContractGeneral
 
     public override bool CanBeSent(Nation sender, Nation receiver)
     {
-        bool val = base.CanBeSent(sender, receiver);
-        bool otherVal = false;
+        bool baseAllows = base.CanBeSent(sender, receiver);
+        bool thisAllows = false;
 
         if (!sender.Diplomacy.HasActive<ContractAlliance>(sender, receiver) && !sender.Diplomacy.HasActive<ContractTradeEmbargo>(sender, receiver) && !sender.Diplomacy.HasActive<ContractWar>(sender, receiver)
             && !sender.Diplomacy.HasSentOffer<ContractAlliance>(receiver) && !sender.Diplomacy.HasSentOffer<ContractTradeEmbargo>(receiver) && !sender.Diplomacy.HasSentOffer<ContractWar>(receiver))
-            otherVal = true;
+            thisAllows = true;
 
-        return val && otherVal;
+        return baseAllows && thisAllows;
     }
 }

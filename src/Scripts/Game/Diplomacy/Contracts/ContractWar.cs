@@ -84,13 +84,13 @@ public class ContractWar : ContractGeneral
 
     public override bool CanBeSent(Nation sender, Nation receiver)
     {
-        bool val = base.CanBeSent(sender, receiver);
-        bool otherVal = false;
+        bool baseAllows = base.CanBeSent(sender, receiver);
+        bool thisAllows = false;
 
         if (!sender.Diplomacy.HasActive<ContractWar>(sender, receiver) && !sender.Diplomacy.HasActive<ContractAlliance>(sender, receiver) && !sender.Diplomacy.HasActive<ContractNonAggression>(sender, receiver) && !sender.Diplomacy.HasActive<ContractPeace>(sender, receiver)
             && !sender.Diplomacy.HasSentOffer<ContractAlliance>(receiver) && !sender.Diplomacy.HasSentOffer<ContractWar>(receiver) && !sender.Diplomacy.HasSentOffer<ContractNonAggression>(receiver) && !sender.Diplomacy.HasSentOffer<ContractPeace>(receiver))
-            otherVal = true;
+            thisAllows = true;
 
-        return val && otherVal;
+        return baseAllows && thisAllows;
     }
 }
