@@ -92,15 +92,15 @@ public class AIMilitary : AIAbstract {
 				}
 
 				//enemy provinces next to sea provinces with own corps
-				foreach (Province tmp in WorldController.Instance.GetControlledProvinces_Internal(enemy)) {
-					foreach(Province neighbor in tmp.Neighbours) {
+				foreach (Province enemyProvince in WorldController.Instance.GetControlledProvinces_Internal(enemy)) {
+					foreach(Province neighbor in enemyProvince.Neighbours) {
 						//if sea and we have CORPS tere
 						if (neighbor.Terrain.Water && neighbor.CountCorpsOf(GetNation())>0) {
-							if(toAttack == null || ! toAttack.Contains(tmp)) {
+							if(toAttack == null || ! toAttack.Contains(enemyProvince)) {
 								if(toAttack == null) {
 									toAttack = new HashSet<Province>();
 								}
-								toAttack.Add(tmp);
+								toAttack.Add(enemyProvince);
 							}
 						}
 					}
