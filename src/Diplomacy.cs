@@ -238,22 +238,22 @@ public class Diplomacy : MonoBehaviour, XMLManageable
 			Dictionary<Nation, Queue<GameObject>> queue = this.GetComponent<AIDiplomacy>().SendQueue; 
 			foreach (Nation n in new List<Nation>(queue.Keys))
 			{
-				List<GameObject> temp = new List<GameObject>();
+				List<GameObject> plannedContracts = new List<GameObject>();
 				while (queue[n].Count > 0)
 				{
-					temp.Add(queue[n].Dequeue());
+					plannedContracts.Add(queue[n].Dequeue());
 				}
 
-				foreach (GameObject plannedContract in new List<GameObject>(temp))
+				foreach (GameObject plannedContract in new List<GameObject>(plannedContracts))
 				{
 					if (plannedContract.GetComponent<ContractGeneral>().ContractName == msg.RelatedContract.ContractName)
 					{
-						temp.Remove(plannedContract);
+						plannedContracts.Remove(plannedContract);
 					}
 				}
 
 				Queue<GameObject> newQueue = new Queue<GameObject>();
-				foreach (GameObject g in temp)
+				foreach (GameObject g in plannedContracts)
 				{
 					newQueue.Enqueue(g);	
 				}
