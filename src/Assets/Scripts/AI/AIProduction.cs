@@ -51,10 +51,10 @@ public class AIProduction : AIAbstract {
 				}
 			}
 		}
-		foreach (LocalAimConquer defendAim in GetNation().GetComponents<LocalAimConquer>()) {
-			float enemy = GetMainAI().GuessArmyOrgAlliance(defendAim.TargetNation);
+		foreach (LocalAimConquer conquerAim in GetNation().GetComponents<LocalAimConquer>()) {
+			float enemy = GetMainAI().GuessArmyOrgAlliance(conquerAim.TargetNation);
 			if (enemy > GetMainAI().GuessArmyOrgAlliance (GetNation ())) {
-				float newMax = GetMainAI ().GuessArmySupplyUsageAlliance (defendAim.TargetNation) * 1.2f;
+				float newMax = GetMainAI ().GuessArmySupplyUsageAlliance (conquerAim.TargetNation) * 1.2f;
 				if (newMax > MaxPossibleSupplyIP) {
 					MaxPossibleSupplyIP = newMax;
 				}
