@@ -384,7 +384,7 @@ public class AIDiplomacy : AIAbstract {
         }
 
         // MAYBE SEND GIFT
-        ContractGift c = WorldController.Instance.PrefabContractGift.GetComponent<ContractGift>();
+        ContractGift gift = WorldController.Instance.PrefabContractGift.GetComponent<ContractGift>();
         float tradableResources = 0f;
         bool calcTL = false;
         foreach (LocalAimImproveRelation localAimImproveRelation in GetNation().GetComponents<LocalAimImproveRelation>())
@@ -398,7 +398,7 @@ public class AIDiplomacy : AIAbstract {
 
             if (UnityEngine.Random.Range(0f, 1f) < probability)
             {
-                if (c.CanBeSent(GetNation(), localAimImproveRelation.TargetNation))
+                if (gift.CanBeSent(GetNation(), localAimImproveRelation.TargetNation))
                 {
                     if (!calcTL)
                     {
@@ -419,7 +419,7 @@ public class AIDiplomacy : AIAbstract {
         // MAYBE DECLARE WAR
         if (!isNeutralState && armyOrg > 0)
         {
-            ContractWar c2 = WorldController.Instance.PrefabContractWar.GetComponent<ContractWar>();
+            ContractWar war = WorldController.Instance.PrefabContractWar.GetComponent<ContractWar>();
             foreach (LocalAimConquer localAimConquer in GetNation().GetComponents<LocalAimConquer>())
             {
                 float probability = 0.5f;
@@ -440,7 +440,7 @@ public class AIDiplomacy : AIAbstract {
                 {
                     if ((int)GetNation().Diplomacy.Aggressiveness <= maxAgress || maxAgress == -1)
                     {
-                        if (c2.CanBeSent(GetNation(), localAimConquer.TargetNation) && GetNation().Diplomacy.CountActiveContracts<ContractWar>() == 0
+                        if (war.CanBeSent(GetNation(), localAimConquer.TargetNation) && GetNation().Diplomacy.CountActiveContracts<ContractWar>() == 0
                             && armyOrg >= GetMainAI().GuessArmyOrgAlliance(localAimConquer.TargetNation)*factor &&
                             GetNation().Industry.GetPossibleSupplyRatio() == 1f && GetNation().Industry.GetPossibleOilSupplyRatio() == 1f)
                         {
@@ -452,7 +452,7 @@ public class AIDiplomacy : AIAbstract {
         }
           
         // MAYBE NON AGGRESSION
-        ContractNonAggression c3 = WorldController.Instance.PrefabContractNonAggression.GetComponent<ContractNonAggression>();
+        ContractNonAggression nonAggression = WorldController.Instance.PrefabContractNonAggression.GetComponent<ContractNonAggression>();
         foreach (Nation nei in GetMainAI().GetNeighbours_Internal())
         {
             if (nei == GetNation())
@@ -466,7 +466,7 @@ public class AIDiplomacy : AIAbstract {
                     float probability = 0.5f;
                     if (UnityEngine.Random.Range(0f, 1f) < probability)
                     {
-                        if (c3.CanBeSent(GetNation(), nei))
+                        if (nonAggression.CanBeSent(GetNation(), nei))
                         {
                             EnqueueContract(nei, WorldController.Instance.PrefabContractNonAggression);
                         }
@@ -477,7 +477,7 @@ public class AIDiplomacy : AIAbstract {
                     float probability = 0.5f;
                     if (UnityEngine.Random.Range(0f, 1f) < probability)
                     {
-                        if (c3.CanBeSent(GetNation(), nei) && armyOrg < GetMainAI().GuessArmyOrgAlliance(nei))
+                        if (nonAggression.CanBeSent(GetNation(), nei) && armyOrg < GetMainAI().GuessArmyOrgAlliance(nei))
                         {
                             EnqueueContract(nei, WorldController.Instance.PrefabContractNonAggression);
                         }
@@ -489,7 +489,7 @@ public class AIDiplomacy : AIAbstract {
         // MAYBE DECLARE WARNING
         if (!isNeutralState)
         {
-            ContractWarning c4 = WorldController.Instance.PrefabContractWarning.GetComponent<ContractWarning>();
+            ContractWarning warning = WorldController.Instance.PrefabContractWarning.GetComponent<ContractWarning>();
             foreach (Nation nei in WorldController.Instance.Nations)
             {
                 float probability = 0f;
@@ -513,7 +513,7 @@ public class AIDiplomacy : AIAbstract {
 
                 if (UnityEngine.Random.Range(0f, 1f) < probability && nei.Diplomacy.Aggressiveness > 0)
                 {
-                    if (c4.CanBeSent(GetNation(), nei))
+                    if (warning.CanBeSent(GetNation(), nei))
                     {
                         EnqueueContract(nei, WorldController.Instance.PrefabContractWarning);
                     }
@@ -524,7 +524,7 @@ public class AIDiplomacy : AIAbstract {
         // MAYBE CREATE ALLIANCE
         if (!isNeutralState)
         {
-            ContractAlliance c5 = WorldController.Instance.PrefabContractAlliance.GetComponent<ContractAlliance>();
+            ContractAlliance alliance = WorldController.Instance.PrefabContractAlliance.GetComponent<ContractAlliance>();
             foreach (Nation nei in GetMainAI().GetNeighbours_Internal())
             {
                 if (nei != GetNation() && !GetNation().HasLocalAim<LocalAimConquer>(nei))
@@ -561,12 +561,12 @@ public class AIDiplomacy : AIAbstract {
 
                         if (UnityEngine.Random.Range(0f, 1f) < probability)
                         {
-                            if (c5.CanBeSent(GetNation(), nei))
+                            if (alliance.CanBeSent(GetNation(), nei))
                             {
                                 EnqueueContract(nei, WorldController.Instance.PrefabContractAlliance);
                                 break;
                             }
-                            else if (c5.CanBeInvite(GetNation(), nei) && ((ContractAlliance)GetNation().Diplomacy.GetActiveContracts<ContractAlliance>()[0]) != null)
+                            else if (alliance.CanBeInvite(GetNation(), nei) && ((ContractAlliance)GetNation().Diplomacy.GetActiveContracts<ContractAlliance>()[0]) != null)
                             {
                                 EnqueueContract(nei, GetNation().Diplomacy.GetActiveContracts<ContractAlliance>()[0].gameObject);
                                 break;
@@ -580,7 +580,7 @@ public class AIDiplomacy : AIAbstract {
         // MAYBE TRADE EMBARGO
         if (!isNeutralState && !isWorldDominator)
         {
-            ContractTradeEmbargo c6 = WorldController.Instance.PrefabContractTradeEmbargo.GetComponent<ContractTradeEmbargo>();
+            ContractTradeEmbargo embargo = WorldController.Instance.PrefabContractTradeEmbargo.GetComponent<ContractTradeEmbargo>();
             foreach (Nation nei in WorldController.Instance.Nations)
             {
                 float probability = 0f;
@@ -594,7 +594,7 @@ public class AIDiplomacy : AIAbstract {
 
                 if (UnityEngine.Random.Range(0f, 1f) < probability && nei.Diplomacy.Aggressiveness > 0)
                 {
-                    if (c6.CanBeSent(GetNation(), nei))
+                    if (embargo.CanBeSent(GetNation(), nei))
                     {
                         EnqueueContract(nei, WorldController.Instance.PrefabContractTradeEmbargo);
                     }
