@@ -125,18 +125,18 @@ public class Research : MonoBehaviour, XMLManageable {
         //Offensive & Defensive
         TechDefensive td = GetTech<TechDefensive>();
         DefensiveFactor = 1 + td.Level * td.GetComponent<TechWithBonus>().Bonus;
-        TechOffensive to2 = GetTech<TechOffensive>();
-        OffensiveFactor = 1 + to2.Level * to2.GetComponent<TechWithBonus>().Bonus;
+        TechOffensive toff = GetTech<TechOffensive>();
+        OffensiveFactor = 1 + toff.Level * toff.GetComponent<TechWithBonus>().Bonus;
 
         //Terrain-bonuses
         TechDefPlane tpl = GetTech<TechDefPlane>();
         BonusDefPlane = (tpl.Level * tpl.GetComponent<TechWithBonus>().Bonus);
         TechDefForest tf = GetTech<TechDefForest>();
         BonusDefForest = (tf.Level * tf.GetComponent<TechWithBonus>().Bonus);
-        TechDefMountains tm2 = GetTech<TechDefMountains>();
-        BonusDefMountains = (tm2.Level * tm2.GetComponent<TechWithBonus>().Bonus);
-        TechDefDesert td2 = GetTech<TechDefDesert>();
-        BonusDefDesert = (td2.Level * td2.GetComponent<TechWithBonus>().Bonus);
+        TechDefMountains tmount = GetTech<TechDefMountains>();
+        BonusDefMountains = (tmount.Level * tmount.GetComponent<TechWithBonus>().Bonus);
+        TechDefDesert tdes = GetTech<TechDefDesert>();
+        BonusDefDesert = (tdes.Level * tdes.GetComponent<TechWithBonus>().Bonus);
 
         TechCamouflage cam = GetTech<TechCamouflage>();
         BonusDefPlane += cam.Level * cam.GetComponent<TechWithBonus>().Bonus;
