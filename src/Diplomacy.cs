@@ -133,7 +133,7 @@ public class Diplomacy : MonoBehaviour, XMLManageable
 			LockForContracts[receiver] = WorldSettings.Instance.LockForDiplomaticActions;
 		}
 
-		GameObject newContract = (GameObject) Instantiate(contract);
+		GameObject newContract = Instantiate(contract);
 
 		newContract.transform.SetParent(WorldController.Instance.ContainerContracts.transform);
 

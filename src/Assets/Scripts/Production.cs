@@ -236,7 +236,7 @@ public class Production : MonoBehaviour, XMLManageable
             cb.ParseFromXML(c);
         }
 
-        foreach (XmlElement c in (((XmlElement)element.GetElementsByTagName("placableDivisions")[0]).ChildNodes))
+        foreach (XmlElement c in (element.GetElementsByTagName("placableDivisions")[0].ChildNodes))
         {
             foreach (GameObject pbd in BuildableDivisions)
             {

@@ -40,7 +40,7 @@ public class AITrading : AIAbstract
 		{
 			AvgAmount += resource.Amount;
 		}
-		AvgAmount /= (float)GetNation().GetTradableResources_Internal().Count;
+		AvgAmount /= GetNation().GetTradableResources_Internal().Count;
 		foreach (Resource resource in GetNation().GetTradableResources_Internal())
 		{
 			if (resource.ProductionPerRound > 0f && resource.Amount > 0f)

@@ -566,7 +566,7 @@ public class AIDiplomacy : AIAbstract {
                                 EnqueueContract(nei, WorldController.Instance.PrefabContractAlliance);
                                 break;
                             }
-                            else if (alliance.CanBeInvite(GetNation(), nei) && ((ContractAlliance)GetNation().Diplomacy.GetActiveContracts<ContractAlliance>()[0]) != null)
+                            else if (alliance.CanBeInvite(GetNation(), nei) && GetNation().Diplomacy.GetActiveContracts<ContractAlliance>()[0] != null)
                             {
                                 EnqueueContract(nei, GetNation().Diplomacy.GetActiveContracts<ContractAlliance>()[0].gameObject);
                                 break;
@@ -807,7 +807,7 @@ public class AIDiplomacy : AIAbstract {
 
     private ContractPeace CreatePeace()
     {
-        GameObject p = (GameObject)Instantiate(WorldController.Instance.PrefabContractPeace);
+        GameObject p = Instantiate(WorldController.Instance.PrefabContractPeace);
         p.transform.SetParent(GetNation().gameObject.transform);
         return p.GetComponent<ContractPeace>();
     }

@@ -120,8 +120,8 @@ public class AIIndustry : AIAbstract
             matNeeded = equalize;
         }
 
-        float metalIP = (float)metalNeeded / WorldSettings.Instance.CostsCivilEcoMetalPerIP;
-        float matIP = (float)matNeeded / WorldSettings.Instance.CostsCivilEcoMatPerIP;
+        float metalIP = metalNeeded / WorldSettings.Instance.CostsCivilEcoMetalPerIP;
+        float matIP = matNeeded / WorldSettings.Instance.CostsCivilEcoMatPerIP;
         // Industry will be new
         float ipAmount = 0f;
         // supply needed
