@@ -144,9 +144,9 @@ public class Production : MonoBehaviour, XMLManageable
         Build(b);
     }
 
-    public void BuildElse(Buildable Buildable)
+    public void BuildElse(Buildable buildable)
     {
-        Buildable b = CreateBuildable(Buildable.gameObject);
+        Buildable b = CreateBuildable(buildable.gameObject);
         Build(b);
     }
 
