@@ -60,11 +60,11 @@ public class AITrading : AIAbstract
 
 	private void DeleteObsoleteOffers()
 	{
-		foreach (MarketOffer item in MarketController.Instance.GetFiltered(GetNation(), GetNation()))
+		foreach (MarketOffer offer in MarketController.Instance.GetFiltered(GetNation(), GetNation()))
 		{
-			if (!ToSell.Contains(item.Offering))
+			if (!ToSell.Contains(offer.Offering))
 			{
-				MarketController.Instance.DeleteOffer(item);
+				MarketController.Instance.DeleteOffer(offer);
 			}
 		}
 	}
@@ -120,31 +120,31 @@ public class AITrading : AIAbstract
 
 	public void Buy()
 	{
-		List<MarketOffer> list = null;
+		List<MarketOffer> wantedOffers = null;
 		if (ToBuy.Count <= 0 || ToSell.Count <= 0)
 		{
 			return;
 		}
-		foreach (MarketOffer item in MarketController.Instance.GetFilteredExcept(GetNation(), GetNation()))
+		foreach (MarketOffer offer in MarketController.Instance.GetFilteredExcept(GetNation(), GetNation()))
 		{
-			Resource paidWith = GetNation().GetResourceByName(item.WannaHave.ResourceName);
-			Resource offered = GetNation().GetResourceByName(item.Offering.ResourceName);
+			Resource paidWith = GetNation().GetResourceByName(offer.WannaHave.ResourceName);
+			Resource offered = GetNation().GetResourceByName(offer.Offering.ResourceName);
 			if (ToBuy.Contains(offered) && ToBuyAmount[offered] > 0f && ToSell.Contains(paidWith))
 			{
-				if (list == null)
+				if (wantedOffers == null)
 				{
-					list = new List<MarketOffer>();
+					wantedOffers = new List<MarketOffer>();
 				}
-				list.Add(item);
+				wantedOffers.Add(offer);
 			}
 		}
-		if (list == null)
+		if (wantedOffers == null)
 		{
 			return;
 		}
-		while (list.Count > 0)
+		while (wantedOffers.Count > 0)
 		{
-			MarketOffer marketOffer = list[Random.Range(0, list.Count)];
+			MarketOffer marketOffer = wantedOffers[Random.Range(0, wantedOffers.Count)];
 			Resource offered = GetNation().GetResourceByName(marketOffer.Offering.ResourceName);
 			float units = Mathf.Clamp(AvgAmount - offered.Amount, 0f, marketOffer.MaxUnits);
 			if (units > 0f && ToBuyAmount.ContainsKey(offered) && ToBuyAmount[offered] > 0f && ToBuy.Contains(offered))
@@ -167,8 +167,8 @@ public class AITrading : AIAbstract
 					}
 				}
 			}
-			list.Remove(marketOffer);
-			if (list.Count == 0)
+			wantedOffers.Remove(marketOffer);
+			if (wantedOffers.Count == 0)
 			{
 				break;
 			}
