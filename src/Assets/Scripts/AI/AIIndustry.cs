@@ -72,8 +72,7 @@ public class AIIndustry : AIAbstract
         if (suppliesNeeded)
         {
             // as much supplies as neccessary
-            float ret = Mathf.Clamp(GetNation().Industry.GetNeededSuppliesIP(), 0f, ind.Amount);
-            return ret;
+            return Mathf.Clamp(GetNation().Industry.GetNeededSuppliesIP(), 0f, ind.Amount);
         } else
         {
             return 0f;
