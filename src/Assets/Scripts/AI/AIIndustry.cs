@@ -136,9 +136,9 @@ public class AIIndustry : AIAbstract
         ipAmount -= Mathf.Clamp(GetNation().Industry.GetNeededProductionIP(), 0, ipAmount) * 0.66f;
         if (ipAmount < 0) ipAmount = 0;
 
-        float civEcoSlider = Mathf.Clamp(Mathf.Min(metalIP, matIP), 0f, ipAmount);
+        float civEcoIP = Mathf.Clamp(Mathf.Min(metalIP, matIP), 0f, ipAmount);
 
-        return civEcoSlider;
+        return civEcoIP;
     }
            
     public float GetNextProductionIP()
