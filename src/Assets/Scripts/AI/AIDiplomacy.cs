@@ -48,7 +48,7 @@ public class AIDiplomacy : AIAbstract {
 
     private void CheckContractsToCancel()
     {
-        float returnFloat = 0f;
+        float probability = 0f;
 
         // WAR Contract per se needs to be made ended by Peace
         int warCnt = GetNation().Diplomacy.CountActiveContracts<ContractWar>();
@@ -56,7 +56,7 @@ public class AIDiplomacy : AIAbstract {
         List<ContractGeneral> currentContracts = new List<ContractGeneral>(GetNation().Diplomacy.GetCurrentContracts_Internal());
         foreach (ContractGeneral con in currentContracts)
         {
-            returnFloat = 0f;
+            probability = 0f;
 
             // ALLIANCE
             if (con is ContractAlliance && warCnt == 0)
@@ -77,26 +77,26 @@ public class AIDiplomacy : AIAbstract {
                 avgAgress /= cnt;
                 if (avgAgress > 0)
                 {
-                    returnFloat = Mathf.Clamp01(avgAgress / 30f) * 0.33f;
+                    probability = Mathf.Clamp01(avgAgress / 30f) * 0.33f;
                     if (GetNation().HasGlobalAim<AimWorldDomination>())
                     {
-                        returnFloat = 0f;
+                        probability = 0f;
                     }
                 }
                 if (avgRel < 0)
                 {
-                    returnFloat = 1f;
+                    probability = 1f;
                 }
 
                 // break
-                if (UnityEngine.Random.Range(0f, 1f) <= returnFloat)
+                if (UnityEngine.Random.Range(0f, 1f) <= probability)
                 {
                     GetNation().Diplomacy.Cancel(con);
                 }
             }
 
             // EMBARGO
-            returnFloat = 0f;
+            probability = 0f;
             if (con is ContractTradeEmbargo && con.Initiator == GetNation())
             {
                 Nation memb = ((ContractTradeEmbargo)con).GetVictim();
@@ -105,20 +105,20 @@ public class AIDiplomacy : AIAbstract {
                     // World-Police will keep embargo against possifik, neutralstates will always alter it
                     if (!GetNation().HasGlobalAim<AimWorldPolice>() && memb.Diplomacy.Aggressiveness <= 5)
                     {
-                        returnFloat = 1f;
+                        probability = 1f;
                     }
                     if (GetNation().HasGlobalAim<AimWorldPolice>() && memb.Diplomacy.Aggressiveness <= 0)
                     {
-                        returnFloat = 1f;
+                        probability = 1f;
                     }
-                    if (returnFloat == 0f)
+                    if (probability == 0f)
                     {
                         if (GetNation().Diplomacy.HasActive<ContractAlliance>(GetNation(),memb))
                         {
-                            returnFloat = 1f;
+                            probability = 1f;
                         }
                     }
-                    if (UnityEngine.Random.Range(0f, 1f) < returnFloat)
+                    if (UnityEngine.Random.Range(0f, 1f) < probability)
                     {
                         GetNation().Diplomacy.Cancel(con);
                     }
@@ -179,7 +179,7 @@ public class AIDiplomacy : AIAbstract {
 
     private void CheckNonAggression(DiplomaticMessage msg)
     {
-        float returnFloat = 0.0f;
+        float probability = 0.0f;
         
         // check special of NON AGGRESSION
         bool ok = true;
@@ -191,40 +191,40 @@ public class AIDiplomacy : AIAbstract {
             // Neutral States accept
             if (isNeutralState)
             {
-                returnFloat = 1.1f;
+                probability = 1.1f;
             }
 
             if (GetMainAI().GuessArmyOrgAlliance(msg.Sender) > GetMainAI().GuessArmyOrgAlliance(GetNation()))
             {
-                returnFloat = 1.1f;
+                probability = 1.1f;
             }
 
             // defend against accepts unless we want to conquer
             if (GetNation().HasLocalAim<LocalAimDefendAgainst>(msg.Sender) && !GetNation().HasLocalAim<LocalAimConquer>(msg.Sender))
             {
-                returnFloat = 1.1f;
+                probability = 1.1f;
             }
 
             // WORLD POLICE should accept anyway if enemy is not aggressive
             if (isWorldPolice && msg.Sender.Diplomacy.Aggressiveness == 0 && RelationController.Instance.GetRelation(msg.Sender, GetNation()) >= 50f && !GetNation().HasLocalAim<LocalAimConquer>(msg.Sender))
             {
-                if (returnFloat < 0.75f) returnFloat = 0.75f;
+                if (probability < 0.75f) probability = 0.75f;
             }
 
             // World Dominator accepts with low chance on good relations
             if (isWorldDominator && RelationController.Instance.GetRelation(msg.Sender, GetNation()) >= 50f && !GetNation().HasLocalAim<LocalAimConquer>(msg.Sender))
             {
-                if (returnFloat < 0.25f) returnFloat = 0.25f;
+                if (probability < 0.25f) probability = 0.25f;
             }
 
             // ANY OTHER (mid-sized states)
             if (!isWorldDominator && !isWorldPolice && !isNeutralState && RelationController.Instance.GetRelation(msg.Sender, GetNation()) >= 50f && !GetNation().HasLocalAim<LocalAimConquer>(msg.Sender))
             {
-                if (returnFloat < 0.5f) returnFloat = 0.5f;
+                if (probability < 0.5f) probability = 0.5f;
             }
         }
 
-        if (UnityEngine.Random.Range(0f, 1f) < returnFloat)
+        if (UnityEngine.Random.Range(0f, 1f) < probability)
         {
             GetNation().Diplomacy.Accept(msg);
         }
@@ -236,36 +236,36 @@ public class AIDiplomacy : AIAbstract {
 
     private void CheckAlliance(DiplomaticMessage msg)
     {
-        float returnFloat = 0.0f;
+        float probability = 0.0f;
         if (GetNation().Diplomacy.CountActiveContracts<ContractAlliance>() == 0 && msg.Sender.Diplomacy.CountActiveContracts<ContractWar>() == 0
             && !msg.Sender.Diplomacy.HasActive<ContractAlliance>(msg.Sender, GetNation()) && !GetNation().HasLocalAim<LocalAimConquer>(msg.Sender))
         {
             // very good relations
             if (RelationController.Instance.GetRelation(GetNation(), msg.Sender) >= 90f)
             {
-                returnFloat = 0.25f;
+                probability = 0.25f;
             }
 
             // Neutral States should not agree
             if (isNeutralState)
             {
-                returnFloat = 0f;
+                probability = 0f;
             }
 
             // but world police should only accept if he is no possifik and has good relations
             if (isWorldPolice && msg.Sender.Diplomacy.Aggressiveness == 0 && RelationController.Instance.GetRelation(GetNation(), msg.Sender) >= 90f)
             {
-                returnFloat = 0.25f;
+                probability = 0.25f;
             }
 
             // world dominator wants no global peace
             if (isWorldDominator && RelationController.Instance.GetRelation(GetNation(), msg.Sender) >= 90f)
             {
-                returnFloat = 0.25f;
+                probability = 0.25f;
             }
             if (isAlliedState && RelationController.Instance.GetRelation(GetNation(), msg.Sender) >= 25f)
             {
-                returnFloat = 1.1f;
+                probability = 1.1f;
             }
 
             // if aggressive neighbours are at least as strong as we are, accept support
@@ -281,12 +281,12 @@ public class AIDiplomacy : AIAbstract {
                 }
                 if (possifikOrg >= armyOrg)
                 {
-                    returnFloat = 1.1f;
+                    probability = 1.1f;
                 }
             }
         }
 
-        if (UnityEngine.Random.Range(0f, 1f) < returnFloat)
+        if (UnityEngine.Random.Range(0f, 1f) < probability)
         {
             GetNation().Diplomacy.Accept(msg);
         }
