@@ -144,9 +144,9 @@ public class Production : MonoBehaviour, XMLManageable
         Build(b);
     }
 
-    public void BuildElse(Buildable Buildable)
+    public void BuildElse(Buildable buildable)
     {
-        Buildable b = CreateBuildable(Buildable.gameObject);
+        Buildable b = CreateBuildable(buildable.gameObject);
         Build(b);
     }
 
@@ -236,7 +236,7 @@ public class Production : MonoBehaviour, XMLManageable
             cb.ParseFromXML(c);
         }
 
-        foreach (XmlElement c in (((XmlElement)element.GetElementsByTagName("placableDivisions")[0]).ChildNodes))
+        foreach (XmlElement c in (element.GetElementsByTagName("placableDivisions")[0].ChildNodes))
         {
             foreach (GameObject pbd in BuildableDivisions)
             {

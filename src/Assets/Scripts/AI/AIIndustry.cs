@@ -72,8 +72,7 @@ public class AIIndustry : AIAbstract
         if (suppliesNeeded)
         {
             // as much supplies as neccessary
-            float ret = Mathf.Clamp(GetNation().Industry.GetNeededSuppliesIP(), 0f, ind.Amount);
-            return ret;
+            return Mathf.Clamp(GetNation().Industry.GetNeededSuppliesIP(), 0f, ind.Amount);
         } else
         {
             return 0f;
@@ -120,8 +119,8 @@ public class AIIndustry : AIAbstract
             matNeeded = equalize;
         }
 
-        float metalIP = (float)metalNeeded / WorldSettings.Instance.CostsCivilEcoMetalPerIP;
-        float matIP = (float)matNeeded / WorldSettings.Instance.CostsCivilEcoMatPerIP;
+        float metalIP = metalNeeded / WorldSettings.Instance.CostsCivilEcoMetalPerIP;
+        float matIP = matNeeded / WorldSettings.Instance.CostsCivilEcoMatPerIP;
         // Industry will be new
         float ipAmount = 0f;
         // supply needed
@@ -137,9 +136,9 @@ public class AIIndustry : AIAbstract
         ipAmount -= Mathf.Clamp(GetNation().Industry.GetNeededProductionIP(), 0, ipAmount) * 0.66f;
         if (ipAmount < 0) ipAmount = 0;
 
-        float civEcoSlider = Mathf.Clamp(Mathf.Min(metalIP, matIP), 0f, ipAmount);
+        float civEcoIP = Mathf.Clamp(Mathf.Min(metalIP, matIP), 0f, ipAmount);
 
-        return civEcoSlider;
+        return civEcoIP;
     }
            
     public float GetNextProductionIP()

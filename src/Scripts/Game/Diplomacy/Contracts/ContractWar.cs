@@ -29,14 +29,14 @@ public class ContractWar : ContractGeneral
         {
             if (item != acceptor && item != Initiator)
             {
-                float tmp = RelationController.Instance.GetRelation(item, acceptor);
-                if (tmp > 0)
+                float relation = RelationController.Instance.GetRelation(item, acceptor);
+                if (relation > 0)
                 {
-                    RelationController.Instance.AddRelation(Initiator, item, -tmp * 0.25f);
+                    RelationController.Instance.AddRelation(Initiator, item, -relation * 0.25f);
                 }
-                else if (tmp < 0)
+                else if (relation < 0)
                 {
-                    RelationController.Instance.AddRelation(Initiator, item, Mathf.Abs(tmp) * 0.25f);
+                    RelationController.Instance.AddRelation(Initiator, item, Mathf.Abs(relation) * 0.25f);
                 }
             }
         }
@@ -84,13 +84,13 @@ public class ContractWar : ContractGeneral
 
     public override bool CanBeSent(Nation sender, Nation receiver)
     {
-        bool val = base.CanBeSent(sender, receiver);
-        bool otherVal = false;
+        bool baseAllows = base.CanBeSent(sender, receiver);
+        bool thisAllows = false;
 
         if (!sender.Diplomacy.HasActive<ContractWar>(sender, receiver) && !sender.Diplomacy.HasActive<ContractAlliance>(sender, receiver) && !sender.Diplomacy.HasActive<ContractNonAggression>(sender, receiver) && !sender.Diplomacy.HasActive<ContractPeace>(sender, receiver)
             && !sender.Diplomacy.HasSentOffer<ContractAlliance>(receiver) && !sender.Diplomacy.HasSentOffer<ContractWar>(receiver) && !sender.Diplomacy.HasSentOffer<ContractNonAggression>(receiver) && !sender.Diplomacy.HasSentOffer<ContractPeace>(receiver))
-            otherVal = true;
+            thisAllows = true;
 
-        return val && otherVal;
+        return baseAllows && thisAllows;
     }
 }
