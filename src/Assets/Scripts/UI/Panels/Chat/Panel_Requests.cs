@@ -134,13 +134,13 @@ public class Panel_Requests : MonoBehaviour
 
     public void CreateEntry(Division placable)
     {
-        GameObject obj = GameObject.Instantiate(this.PrefabRequestEntry);
-        obj.GetComponent<RequestEntry>().LinkPlacableDivision(placable);
-        obj.transform.SetParent(this.ListObject.transform);
-        obj.transform.localPosition = Vector3.zero;
-        obj.transform.localScale = Vector3.one;
-        this.Entries.Add(obj.GetComponent<RequestEntry>());
-        obj.SetActive(true);
+        GameObject entry = GameObject.Instantiate(this.PrefabRequestEntry);
+        entry.GetComponent<RequestEntry>().LinkPlacableDivision(placable);
+        entry.transform.SetParent(this.ListObject.transform);
+        entry.transform.localPosition = Vector3.zero;
+        entry.transform.localScale = Vector3.one;
+        this.Entries.Add(entry.GetComponent<RequestEntry>());
+        entry.SetActive(true);
         if (!this.gameObject.activeSelf)
         {
             this.gameObject.SetActive(true);
@@ -151,14 +151,14 @@ public class Panel_Requests : MonoBehaviour
 
     public void CreateEntry(DiplomaticMessage msg)
     {
-        GameObject obj = GameObject.Instantiate(this.PrefabRequestEntry);
-        obj.GetComponent<RequestEntry>().LinkMessage(msg);
-        obj.transform.SetParent(this.ListObject.transform);
-        obj.transform.localPosition = Vector3.zero;
-        obj.transform.localScale = Vector3.one;
-        this.Entries.Add(obj.GetComponent<RequestEntry>());
+        GameObject entry = GameObject.Instantiate(this.PrefabRequestEntry);
+        entry.GetComponent<RequestEntry>().LinkMessage(msg);
+        entry.transform.SetParent(this.ListObject.transform);
+        entry.transform.localPosition = Vector3.zero;
+        entry.transform.localScale = Vector3.one;
+        this.Entries.Add(entry.GetComponent<RequestEntry>());
 
-        obj.SetActive(true);
+        entry.SetActive(true);
         if (!this.gameObject.activeSelf)
         {
             this.gameObject.SetActive(true);
@@ -169,12 +169,12 @@ public class Panel_Requests : MonoBehaviour
 
     public RequestEntry CreateEntry()
     {
-        GameObject obj = GameObject.Instantiate(this.PrefabRequestEntry);
-        obj.transform.SetParent(this.ListObject.transform);
-        obj.transform.localPosition = Vector3.zero;
-        obj.transform.localScale = Vector3.one;
-        this.Entries.Add(obj.GetComponent<RequestEntry>());
-        obj.SetActive(true);
+        GameObject entry = GameObject.Instantiate(this.PrefabRequestEntry);
+        entry.transform.SetParent(this.ListObject.transform);
+        entry.transform.localPosition = Vector3.zero;
+        entry.transform.localScale = Vector3.one;
+        this.Entries.Add(entry.GetComponent<RequestEntry>());
+        entry.SetActive(true);
         if (!this.gameObject.activeSelf)
         {
             this.gameObject.SetActive(true);
@@ -182,7 +182,7 @@ public class Panel_Requests : MonoBehaviour
         ListObject.SetActive(false);
         ListObject.SetActive(true);
 
-        return obj.GetComponent<RequestEntry>();
+        return entry.GetComponent<RequestEntry>();
     }
 
     public RequestEntry GetRequestByText(string txt)
