@@ -40,11 +40,11 @@ public class PopupEnhancements : PopupGeneral {
 		//Prepare and add all buildings
 		Entries.Clear ();
 		foreach (ProvinceEnhancement enh in province.GetEnhancements()) {
-			GameObject obj = (GameObject)Instantiate (PrefabEnhancementEntry);
-			obj.transform.SetParent (EntryList.transform);
-			obj.transform.localScale = Vector3.one;
+			GameObject entryObject = Instantiate (PrefabEnhancementEntry);
+			entryObject.transform.SetParent (EntryList.transform);
+			entryObject.transform.localScale = Vector3.one;
 
-			EnhancementEntry entry = obj.GetComponent<EnhancementEntry> ();
+			EnhancementEntry entry = entryObject.GetComponent<EnhancementEntry> ();
 			entry.LinkedEnhancement = enh;
 			entry.UpdateData ();
 			entry.Selected = false;
@@ -142,9 +142,9 @@ public class PopupEnhancements : PopupGeneral {
 
 			//Check if we can build more levels of this
 			int buildingsAlready = 0;
-			foreach (GameObject obj in GetSelectedEntry().LinkedEnhancement.GetProvince().OwnedBy.Production.CurrentlyBuilding) {
-				if (obj.GetComponent<ProvinceEnhancement>() != null) { //Is an enhancement
-					if (GetSelectedEntry ().LinkedEnhancement == obj.GetComponent<Buildable> ().LinkedEnhancement) { //Already building a level of this type
+			foreach (GameObject building in GetSelectedEntry().LinkedEnhancement.GetProvince().OwnedBy.Production.CurrentlyBuilding) {
+				if (building.GetComponent<ProvinceEnhancement>() != null) { //Is an enhancement
+					if (GetSelectedEntry ().LinkedEnhancement == building.GetComponent<Buildable> ().LinkedEnhancement) { //Already building a level of this type
 						buildingsAlready += 1;
 					}
 				}
