@@ -44,12 +44,12 @@ public class EnhancementEntry : MonoBehaviour
 
         int Queued = 0;
 
-        foreach(GameObject obj in LinkedEnhancement.GetProvince().OwnedBy.Production.CurrentlyBuilding)
+        foreach(GameObject building in LinkedEnhancement.GetProvince().OwnedBy.Production.CurrentlyBuilding)
         {
-            ProvinceEnhancement enh = obj.GetComponent<ProvinceEnhancement>();
+            ProvinceEnhancement enh = building.GetComponent<ProvinceEnhancement>();
             if (enh != null)
             {
-                if (LinkedEnhancement == obj.GetComponent<Buildable>().LinkedEnhancement)
+                if (LinkedEnhancement == building.GetComponent<Buildable>().LinkedEnhancement)
                 {
                     Queued += 1;
                 }
