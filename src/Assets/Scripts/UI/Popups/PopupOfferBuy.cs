@@ -15,13 +15,13 @@ public class PopupOfferBuy : PopupGeneral {
         if (InputBuy.isFocused) {
             InputBuy.text = InputBuy.text.Replace("-", string.Empty);
         }
-        float val;
-        float.TryParse(InputBuy.text, out val);
-        if (val > offer.MaxUnits) {
-            val = offer.MaxUnits;
-            InputBuy.text = val.ToString("0.00");
+        float units;
+        float.TryParse(InputBuy.text, out units);
+        if (units > offer.MaxUnits) {
+            units = offer.MaxUnits;
+            InputBuy.text = units.ToString("0.00");
         }
-        TxtPriceTotal.text = "(Total costs: " + (offer.CostsPerUnit * val) + ")";
+        TxtPriceTotal.text = "(Total costs: " + (offer.CostsPerUnit * units) + ")";
     }
 
     public void Show(Nation nation, MarketOffer offer) {
