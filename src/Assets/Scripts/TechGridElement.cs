@@ -60,9 +60,8 @@ public class TechGridElement : MonoBehaviour {
                 }
                 else
                 {
-                    UnityEngine.Color temp = LinkedTechnology.Color;
-                    UnityEngine.Color irgendwas = new UnityEngine.Color(temp.r, temp.g, temp.b, 0.25f);
-                    MainColor = irgendwas;
+                    UnityEngine.Color techColor = LinkedTechnology.Color;
+                    MainColor = new UnityEngine.Color(techColor.r, techColor.g, techColor.b, 0.25f);
                     UnselectedOutlineColor = MainColor * 0.5f;
                 }
                
