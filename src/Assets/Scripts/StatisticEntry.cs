@@ -84,10 +84,10 @@ public class StatisticEntry : MonoBehaviour {
             column.transform.localPosition = Vector3.zero;
             Text textComp = column.transform.Find("Text").GetComponent<Text>();
             textComp.text = str;
-            float val = 0.0f;
-            if (float.TryParse(str, out val))
+            float number = 0.0f;
+            if (float.TryParse(str, out number))
             {
-                if (val > 0)
+                if (number > 0)
                     textComp.color = Color.green;
                 else
                     textComp.color = Color.red;
@@ -117,11 +117,11 @@ public class StatisticEntry : MonoBehaviour {
 
         if (WorldController.Instance.Nations.Contains(LinkedNat))
         {
-            foreach (Corps iterating in WorldController.Instance.CorpsList)
+            foreach (Corps corps in WorldController.Instance.CorpsList)
             {
-                if (iterating.OwnedBy == LinkedNat)
+                if (corps.OwnedBy == LinkedNat)
                 {
-                    foreach (Division d in iterating.Divisions)
+                    foreach (Division d in corps.Divisions)
                     {
                         if (d.HardTarget == false)
                             soft++;
