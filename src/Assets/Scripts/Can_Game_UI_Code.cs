@@ -54,9 +54,9 @@ public class Can_Game_UI_Code : MonoBehaviour
             BtnTakeControl.gameObject.SetActive(WorldSettings.Instance.Debug_Mode);
     }
 
-    public void SetMouseOnGui(bool val)
+    public void SetMouseOnGui(bool onGui)
     {
-        MouseOnGui = val;
+        MouseOnGui = onGui;
     }
 
     public bool IsMouseOnGui()
