@@ -149,9 +149,9 @@ public class PopupIndustry : PopupGeneral
             //No lock
             if (LockedSlider == null)
             {
-                float temp = sA.normalizedValue;
+                float oldValueA = sA.normalizedValue;
                 sA.normalizedValue = 1f - changedSlider.normalizedValue - sB.normalizedValue;
-                sB.normalizedValue = 1f - changedSlider.normalizedValue - temp;
+                sB.normalizedValue = 1f - changedSlider.normalizedValue - oldValueA;
 
                 if (sA.normalizedValue + sB.normalizedValue + changedSlider.normalizedValue != 1f)
                 {
@@ -253,8 +253,7 @@ public class PopupIndustry : PopupGeneral
         this.BtnNeededSupplies.transform.Find("Text").GetComponent<Text>().text = this.NeededSuppliesIP.ToString("0.00");
         this.BtnNeededProduction.transform.Find("Text").GetComponent<Text>().text = this.NeededProductionIP.ToString("0.00");
 
-        float maxSupplySliderValue = MaxSupplySliderValue;
-        if (SliderSupplies.normalizedValue >= maxSupplySliderValue)
+        if (SliderSupplies.normalizedValue >= MaxSupplySliderValue)
         {
             SuppliesValue.text = SuppliesValue.text + " (max.)";
         }
