@@ -214,12 +214,12 @@ public class PopupIndustry : PopupGeneral
         Button[] buttons = new Button[] { this.BtnLockCivEco, this.BtnLockSupplies, this.BtnLockProduction };
         foreach (Button B in buttons)
         {
-            ColorBlock CBlockBtnCivEcoLock = B.colors;
-            CBlockBtnCivEcoLock.normalColor = this.LockBtnNormal;
-            CBlockBtnCivEcoLock.highlightedColor = this.LockBtnNormal;
-            CBlockBtnCivEcoLock.disabledColor = this.LockBtnNormal;
-            CBlockBtnCivEcoLock.pressedColor = this.LockBtnPressed;
-            B.colors = CBlockBtnCivEcoLock;
+            ColorBlock CBlock = B.colors;
+            CBlock.normalColor = this.LockBtnNormal;
+            CBlock.highlightedColor = this.LockBtnNormal;
+            CBlock.disabledColor = this.LockBtnNormal;
+            CBlock.pressedColor = this.LockBtnPressed;
+            B.colors = CBlock;
         }
 
         this.LockedSlider = null;
