@@ -209,7 +209,7 @@ public class Can_Popups_Code : MonoBehaviour {
 
     private static GameObject Create(GameObject prefab) {
         bool fullscreenPopup = prefab.GetComponent<PopupGeneral>().FullscreenPopup;
-        var go = (GameObject)Instantiate(prefab);
+        var go = Instantiate(prefab);
         go.transform.SetParent(Instance.transform, !fullscreenPopup);
         go.transform.localScale = Vector3.one;
         go.transform.localPosition = Vector3.zero;

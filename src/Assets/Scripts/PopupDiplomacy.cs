@@ -68,7 +68,7 @@ public class PopupDiplomacy : PopupGeneral {
 		foreach (ContractGeneral contract in nation.Diplomacy.GetCurrentContracts_Internal()) {
 
 			if (contract.Members.Count > 1) { //If list entry is an offer to the player, don't show it.
-				GameObject entry = (GameObject)Instantiate (PrefabContractListEntry);
+				GameObject entry = Instantiate (PrefabContractListEntry);
 				entry.transform.SetParent (ContractList.transform);
 				entry.transform.localScale = Vector3.one;
 				entry.GetComponent<ContractListEntry> ().Contract = contract;
@@ -81,7 +81,7 @@ public class PopupDiplomacy : PopupGeneral {
 		if (nation == Player.Instance.Controlling) {
 			foreach (DiplomaticMessage message in nation.Diplomacy.OutgoingMessages) {
 				if (message.IsOffer || message.IsInvitation) {
-					GameObject entry = (GameObject)Instantiate (PrefabContractListEntry);
+					GameObject entry = Instantiate (PrefabContractListEntry);
 					entry.transform.SetParent (ContractList.transform);
 					entry.transform.localScale = Vector3.one;
 					entry.GetComponent<ContractListEntry> ().Contract = message.RelatedContract;
@@ -96,7 +96,7 @@ public class PopupDiplomacy : PopupGeneral {
 		foreach (DiplomaticMessage message in nation.Diplomacy.IncomingMessages) {
 			if (message.IsOffer || message.IsInvitation) {
 				if (message.Sender == Player.Instance.Controlling) {
-					GameObject entry = (GameObject)Instantiate (PrefabContractListEntry);
+					GameObject entry = Instantiate (PrefabContractListEntry);
 					entry.transform.SetParent (ContractList.transform);
 					entry.transform.localScale = Vector3.one;
 					entry.GetComponent<ContractListEntry> ().Contract = message.RelatedContract;
@@ -127,7 +127,7 @@ public class PopupDiplomacy : PopupGeneral {
 
 		//NationList
 		foreach (Nation nation in allNations) {
-			GameObject entry = (GameObject)Instantiate (PrefabNationListEntry);
+			GameObject entry = Instantiate (PrefabNationListEntry);
 			entry.transform.SetParent (NationList.transform);
 			entry.transform.localScale = Vector3.one;
 			entry.GetComponent<NationListEntry> ().Nation = nation;

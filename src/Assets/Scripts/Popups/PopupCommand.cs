@@ -154,7 +154,7 @@ public class PopupCommand : PopupGeneral {
 
         foreach (var n in nations) {
             if (n != Player.Instance.Controlling) {
-                var orderEntry = (GameObject)Instantiate(PrefabNationEntry);
+                var orderEntry = Instantiate(PrefabNationEntry);
                 orderEntry.transform.SetParent(PrefabNationEntry.transform.parent);
                 orderEntry.transform.localScale = Vector3.one;
                 orderEntry.SetActive(true);
@@ -171,7 +171,7 @@ public class PopupCommand : PopupGeneral {
         OrderEntries.Clear();
 
         foreach (var order in Player.Instance.GetComponents<StrategicOrder>()) {
-            var orderEntry = (GameObject)Instantiate(PrefabOrderEntry);
+            var orderEntry = Instantiate(PrefabOrderEntry);
             orderEntry.transform.SetParent(PrefabOrderEntry.transform.parent);
             orderEntry.transform.localScale = Vector3.one;
             orderEntry.SetActive(true);

@@ -43,7 +43,7 @@ public class PopupContractRequest : PopupGeneral {
         Icon.gameObject.SetActive(false);
         if (nations != null) {
             foreach (var nation in nations) {
-                var go = (GameObject)GameObject.Instantiate(Icon.gameObject);
+                var go = GameObject.Instantiate(Icon.gameObject);
                 go.SetActive(true);
                 go.transform.SetParent(IconList.transform);
 

@@ -41,7 +41,7 @@ public class PopupInfo : PopupGeneral
         {
             foreach (Nation n in nations)
             {
-                GameObject go = (GameObject)Instantiate(Icon.gameObject);
+                GameObject go = Instantiate(Icon.gameObject);
                 go.transform.SetParent(IconList.transform);
                 go.transform.localPosition = Vector3.zero;
                 go.transform.localScale = Vector3.one;

@@ -61,7 +61,7 @@ public class PopupMarket : PopupGeneral
 
         foreach(MarketOffer o in MarketController.Instance.Offers)
         {
-            GameObject go = (GameObject)Instantiate(PrefabMarketEntry);
+            GameObject go = Instantiate(PrefabMarketEntry);
             go.transform.SetParent(Grid.transform);
             go.transform.localScale = Vector3.one;
             go.GetComponent<MarketEntry>().LinkedOffer = o;

@@ -98,7 +98,7 @@ public class PopupNewGame : PopupGeneral {
         XmlDocument doc = new XmlDocument();
         doc.LoadXml((Resources.Load("scenarios") as TextAsset).text);
         foreach (XmlElement entry in doc.GetElementsByTagName("scenarios")[0].ChildNodes) {
-            GameObject entryObject = Instantiate(PrefabScenarioEntry) as GameObject;
+            GameObject entryObject = Instantiate(PrefabScenarioEntry);
             entryObject.transform.SetParent(PrefabScenarioEntry.transform.parent);
             entryObject.transform.localScale = Vector3.one;
             entryObject.transform.localPosition = Vector3.zero;

@@ -74,7 +74,7 @@ public class PopupPeace : PopupGeneral {
     }
 
     ContractPeace CreatePeace() {
-        return (Instantiate(WorldController.Instance.PrefabContractPeace) as GameObject).GetComponent<ContractPeace>();
+        return Instantiate(WorldController.Instance.PrefabContractPeace).GetComponent<ContractPeace>();
     }
 
     int GetRequiredScore() {
