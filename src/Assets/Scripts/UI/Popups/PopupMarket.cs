@@ -76,8 +76,7 @@ public class PopupMarket : PopupGeneral
         {
             foreach(ContractAlliance alliance in Player.Instance.Controlling.Diplomacy.GetActiveContracts<ContractAlliance>())
             {
-                ContractAlliance al = (ContractAlliance)alliance;
-                foreach(Nation n in al.Members)
+                foreach(Nation n in alliance.Members)
                 {
                     if (n != Player.Instance.Controlling && filteredNations.Contains(n) == false)
                         filteredNations.Add(n);
