@@ -154,12 +154,12 @@ public class PopupCommand : PopupGeneral {
 
         foreach (var n in nations) {
             if (n != Player.Instance.Controlling) {
-                var orderEntry = Instantiate(PrefabNationEntry);
-                orderEntry.transform.SetParent(PrefabNationEntry.transform.parent);
-                orderEntry.transform.localScale = Vector3.one;
-                orderEntry.SetActive(true);
-                orderEntry.GetComponent<NationSelectEntry>().SetNation(n);
-                NationEntries.Add(orderEntry.GetComponent<NationSelectEntry>());
+                var nationEntry = Instantiate(PrefabNationEntry);
+                nationEntry.transform.SetParent(PrefabNationEntry.transform.parent);
+                nationEntry.transform.localScale = Vector3.one;
+                nationEntry.SetActive(true);
+                nationEntry.GetComponent<NationSelectEntry>().SetNation(n);
+                NationEntries.Add(nationEntry.GetComponent<NationSelectEntry>());
             }
         }
 
