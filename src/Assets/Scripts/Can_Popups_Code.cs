@@ -106,8 +106,7 @@ public class Can_Popups_Code : MonoBehaviour {
     }
     public static void CreatePopupRequest(DiplomaticMessage request) {
         Instance.gameObject.SetActive(true);
-        GameObject go = null;
-        go = Create(Instance.PrefabPopupContractRequest);
+        GameObject go = Create(Instance.PrefabPopupContractRequest);
         List<Nation> involved = new List<Nation>();
         involved.AddRange(request.RelatedContract.Members);
         if (!involved.Contains(request.Sender)) {

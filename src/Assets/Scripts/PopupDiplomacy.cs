@@ -217,8 +217,7 @@ public class PopupDiplomacy : PopupGeneral {
 			message += " (Lasts " + contractPrefab.GetComponent<ContractGeneral> ().Duration.ToString ("0") + " rounds)";
 		}
 
-		PopupYesNo popup = Can_Popups_Code.CreatePopupYesNo ("Offer diplomatic contract", "This contract will have the following impact: \n" + message + "\n Send this offer to them?");
-		return popup;
+		return Can_Popups_Code.CreatePopupYesNo ("Offer diplomatic contract", "This contract will have the following impact: \n" + message + "\n Send this offer to them?");
 	}
 
 	#region Buttons
