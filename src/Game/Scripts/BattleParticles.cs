@@ -47,8 +47,7 @@ public class BattleParticles : MonoBehaviour
 			}
 			ArrowColorT += ArrowColorFactor * (1f / 30f);
 			ArrowColorT = Mathf.Clamp(ArrowColorT, 0f, 1f);
-			Color color = new Color(1f, 0f, 0f, ArrowColorT);
-			ArrowSpriteRenderer.color = color;
+			ArrowSpriteRenderer.color = new Color(1f, 0f, 0f, ArrowColorT);
 			if (ArrowColorT == 1f)
 			{
 				ArrowColorFactor = -1f;
@@ -129,8 +128,7 @@ public class BattleParticles : MonoBehaviour
 			source.gameObject.layer = 14;
 			return;
 		}
-		BattleParticles[] componentsInChildren = source.GetComponentsInChildren<BattleParticles>();
-		foreach (BattleParticles battleParticles in componentsInChildren)
+		foreach (BattleParticles battleParticles in source.GetComponentsInChildren<BattleParticles>())
 		{
 			if (battleParticles.EffectLight.gameObject.activeSelf)
 			{
@@ -142,13 +140,13 @@ public class BattleParticles : MonoBehaviour
 
 	public void SetPSActive(bool active)
 	{
-		ParticleSystem component = GetComponent<ParticleSystem>();
+		ParticleSystem particles = GetComponent<ParticleSystem>();
 		if (!active)
 		{
-			component.Stop();
-			component.Clear();
+			particles.Stop();
+			particles.Clear();
 		}
-		ParticleSystem.EmissionModule emission = component.emission;
+		ParticleSystem.EmissionModule emission = particles.emission;
 		emission.enabled = active;
 		GetComponent<ParticleSystemRenderer>().enabled = active;
 	}
