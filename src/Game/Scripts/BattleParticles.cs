@@ -43,7 +43,7 @@ public class BattleParticles : MonoBehaviour
 		{
 			if (!Arrow.activeSelf)
 			{
-				Arrow.SetActive(value: true);
+				Arrow.SetActive(true);
 			}
 			ArrowColorT += ArrowColorFactor * (1f / 30f);
 			ArrowColorT = Mathf.Clamp(ArrowColorT, 0f, 1f);
@@ -61,7 +61,7 @@ public class BattleParticles : MonoBehaviour
 		}
 		else if (Arrow.activeSelf)
 		{
-			Arrow.SetActive(value: false);
+			Arrow.SetActive(false);
 		}
 		UpdateLight();
 	}
@@ -89,11 +89,11 @@ public class BattleParticles : MonoBehaviour
 	{
 		if (Target != null)
 		{
-			Arrow.SetActive(value: true);
+			Arrow.SetActive(true);
 		}
 		else
 		{
-			Arrow.SetActive(value: false);
+			Arrow.SetActive(false);
 		}
 	}
 
@@ -108,18 +108,18 @@ public class BattleParticles : MonoBehaviour
 	{
 		if (active && !EffectLight.gameObject.activeSelf)
 		{
-			EffectLight.gameObject.SetActive(value: true);
+			EffectLight.gameObject.SetActive(true);
 		}
 		if (!active && EffectLight.gameObject.activeSelf)
 		{
-			EffectLight.gameObject.SetActive(value: false);
+			EffectLight.gameObject.SetActive(false);
 		}
-		if (!(base.gameObject.transform.parent != null))
+		if (base.gameObject.transform.parent == null)
 		{
 			return;
 		}
 		Province source = GetSource();
-		if (!(source != null))
+		if (source == null)
 		{
 			return;
 		}
