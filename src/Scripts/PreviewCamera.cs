@@ -127,7 +127,7 @@ public class PreviewCamera : MonoBehaviour {
 			RenderTexRect = GetRenderTextureRect();
 		}
 
-		float targetAspect = (float) RenderTexRect.width / (float) RenderTexRect.height;
+		float targetAspect = RenderTexRect.width / RenderTexRect.height;
 
 		if(CameraInstance.aspect != targetAspect){
 			CameraInstance.aspect = targetAspect;
@@ -220,8 +220,7 @@ public class PreviewCamera : MonoBehaviour {
 			float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).x;
 			float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).y;
 
-			Rect rect = new Rect(renderPos.x, renderPos.y, width, height);
-			return rect;
+			return new Rect(renderPos.x, renderPos.y, width, height);
 		}
 		return new Rect();
 	}
