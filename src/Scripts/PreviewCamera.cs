@@ -144,12 +144,12 @@ public class PreviewCamera : MonoBehaviour {
 				if(Input.GetMouseButton(0)){
 					//scroll mouse using GetMouseButton (as opposed to MouseDown) so that the scrolling will begin at the beginning of the scroll
 					Vector3 mousePos = Input.mousePosition - (Vector3)RenderTexRect.position;
-					Vector3 normalMousePos2= new Vector3(mousePos.x/RenderTexRect.width, mousePos.y/RenderTexRect.height, 0f);
+					Vector3 normalMousePos= new Vector3(mousePos.x/RenderTexRect.width, mousePos.y/RenderTexRect.height, 0f);
 
-					transform.position-=(CameraInstance.ViewportToWorldPoint(normalMousePos2) - firstMousePos);
+					transform.position-=(CameraInstance.ViewportToWorldPoint(normalMousePos) - firstMousePos);
 
 					//bounds
-					CurrentScrollDistance += (CameraInstance.ViewportToWorldPoint(normalMousePos2) - firstMousePos).magnitude;
+					CurrentScrollDistance += (CameraInstance.ViewportToWorldPoint(normalMousePos) - firstMousePos).magnitude;
 					//update framerate if camera is moving
 					if(CurrentScrollDistance > 0f){
 						Application.targetFrameRate = 30;
@@ -187,11 +187,11 @@ public class PreviewCamera : MonoBehaviour {
 				Vector3 renderPos = UICamera.Instance.CameraInstance.WorldToScreenPoint(renderPanel.transform.position);
 				Vector3 mousePos = Input.mousePosition - renderPos;
 
-				Vector3[] v = new Vector3[4];
-				renderPanel.GetComponent<RectTransform>().GetWorldCorners(v);
+				Vector3[] corners = new Vector3[4];
+				renderPanel.GetComponent<RectTransform>().GetWorldCorners(corners);
 
-				float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).x;
-				float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).y;
+				float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[0]).x;
+				float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[0]).y;
 
 				Vector3 normalMousePos= new Vector3(mousePos.x/width, mousePos.y/height, 0f);
 				Ray ray = CameraInstance.ViewportPointToRay(normalMousePos);
@@ -214,11 +214,11 @@ public class PreviewCamera : MonoBehaviour {
 
 			Vector3 renderPos = UICamera.Instance.CameraInstance.WorldToScreenPoint(renderPanel.transform.position);
 
-			Vector3[] v = new Vector3[4];
-			renderPanel.GetComponent<RectTransform>().GetWorldCorners(v);
+			Vector3[] corners = new Vector3[4];
+			renderPanel.GetComponent<RectTransform>().GetWorldCorners(corners);
 
-			float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).x;
-			float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).y;
+			float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[0]).x;
+			float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[0]).y;
 
 			return new Rect(renderPos.x, renderPos.y, width, height);
 		}
