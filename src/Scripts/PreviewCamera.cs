@@ -235,29 +235,29 @@ public class PreviewCamera : MonoBehaviour {
 		WorldController worldController= WorldController.Instance;
 		if(worldController!= null){
 			Province topmost=null;
-			Province leftmost=null;
-			Province downmost=null;
 			Province rightmost=null;
+			Province downmost=null;
+			Province leftmost=null;
 
 			foreach(Province province in worldController.Provinces){
 				if(topmost == null || province.transform.position.y > topmost.transform.position.y){
 					topmost = province;
 				}
-				if(leftmost == null || province.transform.position.x > leftmost.transform.position.x){
-					leftmost = province;
+				if(rightmost == null || province.transform.position.x > rightmost.transform.position.x){
+					rightmost = province;
 				}
 				if(downmost == null || province.transform.position.y < downmost.transform.position.y){
 					downmost = province;
 				}
-				if(rightmost == null || province.transform.position.x < rightmost.transform.position.x){
-					rightmost = province;
+				if(leftmost == null || province.transform.position.x < leftmost.transform.position.x){
+					leftmost = province;
 				}
 			}
 
-			float centerX = (rightmost.transform.position.x + leftmost.transform.position.x)/2;
+			float centerX = (leftmost.transform.position.x + rightmost.transform.position.x)/2;
 			float centerY = (topmost.transform.position.y + downmost.transform.position.y)/2;
 			ScrollCenter= new Vector3(centerX, centerY, transform.position.z);
-			MaxDistanceFromCenter= Mathf.Max(leftmost.transform.position.x - centerX, topmost.transform.position.y - centerY);
+			MaxDistanceFromCenter= Mathf.Max(rightmost.transform.position.x - centerX, topmost.transform.position.y - centerY);
 		}
 	}
 }
