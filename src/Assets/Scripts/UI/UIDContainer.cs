@@ -7,7 +7,7 @@ public class UIDContainer : MonoBehaviour
 
     void Awake()
     {
-        this.UID = ((object)this.gameObject).GetHashCode().ToString();
+        this.UID = this.gameObject.GetHashCode().ToString();
     }
 
     public string UID
