@@ -80,7 +80,7 @@ public class PopupProduction : PopupGeneral {
 
     void UpdateBuildButton() {
         //Check for selected units
-        BuildableEntry entry = GetSelectedeEntry();
+        BuildableEntry entry = GetSelectedEntry();
         if (entry == null) {
             BuildButton.transform.parent.parent.gameObject.SetActive(false);
         } else {
@@ -238,7 +238,7 @@ public class PopupProduction : PopupGeneral {
         }
     }
 
-    BuildableEntry GetSelectedeEntry() {
+    BuildableEntry GetSelectedEntry() {
         //In available buildables
         foreach (BuildableEntry entry in BuildOptionList.GetComponentsInChildren<BuildableEntry>()) {
             if (entry.Selected) return entry;
@@ -252,7 +252,7 @@ public class PopupProduction : PopupGeneral {
     #region! BUILD RELATED
     public void Btn_Build_Click() {
         //Get the selected entry
-        BuildableEntry entry = GetSelectedeEntry();
+        BuildableEntry entry = GetSelectedEntry();
         if (entry != null) {
             if (BuildButton.transform.Find("Text").GetComponent<Text>().text == "Build") {
                 if (nation.Production.CanAfford(entry.LinkedBuildable)) {
@@ -298,7 +298,7 @@ public class PopupProduction : PopupGeneral {
     }
 
     public void Btn_BuildMore_Click() {
-        BuildableEntry entry = GetSelectedeEntry();
+        BuildableEntry entry = GetSelectedEntry();
         if (entry != null) {
             for (int i = 0; i < 4; i++) {
                 if (nation.Production.CanAfford(entry.LinkedBuildable)) {
