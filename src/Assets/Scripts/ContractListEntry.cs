@@ -108,11 +108,11 @@ public class ContractListEntry : MonoBehaviour
 
         for (int i = 0; i < nations.Length-1; i++)
         {
-            GameObject flag0b = GameObject.Instantiate(FlagImage.gameObject);
-            flag0b.transform.SetParent(grid.transform);
-            flag0b.transform.localScale = Vector3.one;
-            flag0b.transform.localPosition = Vector3.zero;
-            flag0b.GetComponent<Image>().preserveAspect = true;
+            GameObject flag = GameObject.Instantiate(FlagImage.gameObject);
+            flag.transform.SetParent(grid.transform);
+            flag.transform.localScale = Vector3.one;
+            flag.transform.localPosition = Vector3.zero;
+            flag.GetComponent<Image>().preserveAspect = true;
 
         }
 
