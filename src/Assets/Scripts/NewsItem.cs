@@ -61,22 +61,22 @@ public class NewsItem : MonoBehaviour
     {
         foreach (Nation nat in nations)
         {
-            GameObject natob = GameObject.Instantiate(FlagPrefab);
+            GameObject flag = GameObject.Instantiate(FlagPrefab);
 
-            natob.GetComponent<Image>().sprite = nat.Flag;
+            flag.GetComponent<Image>().sprite = nat.Flag;
             if (!nat.HasRealFlag)
             {
-                natob.GetComponent<Image>().color = nat.NationColor;
+                flag.GetComponent<Image>().color = nat.NationColor;
             }
             else
             {
-                natob.GetComponent<Image>().color = Color.white;
+                flag.GetComponent<Image>().color = Color.white;
             }
 
-            natob.transform.SetParent(FlagPrefab.transform.parent);
-            natob.transform.localScale = Vector3.one;
-            natob.transform.localPosition = Vector3.zero;
-            natob.SetActive(true);
+            flag.transform.SetParent(FlagPrefab.transform.parent);
+            flag.transform.localScale = Vector3.one;
+            flag.transform.localPosition = Vector3.zero;
+            flag.SetActive(true);
         }
 
         if (nations.Length == 0)
