@@ -53,28 +53,28 @@ public class MapmodePlacing : Mapmode
             return;
         }
 
-        var citizen = Player.Instance.Controlling;
+        var nation = Player.Instance.Controlling;
 
-        if (clicked.OwnedBy == citizen && clicked.ControlledBy == citizen)
+        if (clicked.OwnedBy == nation && clicked.ControlledBy == nation)
         {
             if (!PlaceAllMode)
             {
                 MilitaryController.Instance.PlaceNewCorps(DivisionToPlace, clicked);
-                citizen.Production.PlacableDivisions.Remove(DivisionToPlace.gameObject);
+                nation.Production.PlacableDivisions.Remove(DivisionToPlace.gameObject);
             }
             else
             {
-                foreach (var div in new List<GameObject>(citizen.Production.PlacableDivisions))
+                foreach (var div in new List<GameObject>(nation.Production.PlacableDivisions))
                 {
                     MilitaryController.Instance.PlaceNewCorps(div.GetComponent<Division>(), clicked);
-                    citizen.Production.PlacableDivisions.Remove(div);
+                    nation.Production.PlacableDivisions.Remove(div);
                 }
             }
 
             WorldController.Instance.SwitchMapmode(WorldController.Instance.MapmodePolitical, Player.Instance.Controlling, false);
             Panel_Mapmode_Code.Instance.gameObject.SetActive(true);
             Panel_Nation_Code.Instance.MenuButton.enabled = true;
-            Panel_Nation_Code.Instance.Show(citizen);
+            Panel_Nation_Code.Instance.Show(nation);
         }
     }
 }
