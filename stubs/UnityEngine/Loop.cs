@@ -11,7 +11,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.frameCount++;
-            Time.timeD += Time.deltaTime;
+            Time.timeAsDouble += Time.deltaTime;
 
             Engine.Compact();
             foreach (MonoBehaviour mb in Engine.behaviours.ToArray())
@@ -37,14 +37,14 @@ namespace UnityEngine
             Invokes.Clear();
             Engine.Reset();
             Time.frameCount = 0;
-            Time.timeD = 0;
+            Time.timeAsDouble = 0;
             Application.QuitRequested = false;
         }
     }
 
     public static class Time
     {
-        internal static double timeD;
+        internal static double timeAsDouble;
         public static float deltaTime { get { return 1f / 30f; } }
         public static int frameCount { get; internal set; }
     }
@@ -117,14 +117,14 @@ namespace UnityEngine
                 Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + method + " couldn't be called.");
                 return;
             }
-            entries.Add(new Entry { owner = owner, method = method, due = Time.timeD + delay, rate = rate });
+            entries.Add(new Entry { owner = owner, method = method, due = Time.timeAsDouble + delay, rate = rate });
         }
 
         internal static void RunDue()
         {
             foreach (Entry e in entries.ToArray())
             {
-                while (!e.cancelled && !e.owner.destroyed && Time.timeD >= e.due - 1e-9)
+                while (!e.cancelled && !e.owner.destroyed && Time.timeAsDouble >= e.due - 1e-9)
                 {
                     if (e.rate > 0f) e.due += e.rate; else e.cancelled = true;
                     Engine.Send(e.owner, e.method);
