@@ -1,5 +1,5 @@
 // The scene and prefabs that Unity would load from the game's scene files, built in code in their
-// plainest working form (../shared/SCENE.md): blank placeholder art, short texts, few entries.
+// plainest working form: blank placeholder art, short texts, few entries.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// The UI of the scene (../shared/SCENE.md): UICamera, the canvases with their panels, Can_Popups_Code with its
+// The UI of the scene: UICamera, the canvases with their panels, Can_Popups_Code with its
 // 20 popup prefabs and the list entries. Built the way the scripts walk it: templates inside their lists,
 // wrapper panels where a parent is toggled, "Text"/"Label" children, ScrollRects with a verticalScrollbar.
 using System;

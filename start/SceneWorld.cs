@@ -1,4 +1,4 @@
-// The game side of the scene (../shared/SCENE.md): the live scene objects (settings, player, cameras,
+// The game side of the scene: the live scene objects (settings, player, cameras,
 // loaders) and Loader.GameWorldPrefab with every prefab and the game's data it instantiates.
 using System.Collections.Generic;
 using UnityEngine;
