@@ -18,16 +18,16 @@ public class Can_Tooltips : MonoBehaviour
         float height = 100;
         float sec = 2f;
 
-        string[] arr = parameters.Split('|');
-        if (arr.Length > 0)
+        string[] parts = parameters.Split('|');
+        if (parts.Length > 0)
         {
-            text = arr[0];
-            if (arr.Length > 1)
-                width = float.Parse(arr[1]);
-            if (arr.Length > 2)
-                height = float.Parse(arr[2]);
-            if (arr.Length > 3)
-                sec = float.Parse(arr[3]);
+            text = parts[0];
+            if (parts.Length > 1)
+                width = float.Parse(parts[1]);
+            if (parts.Length > 2)
+                height = float.Parse(parts[2]);
+            if (parts.Length > 3)
+                sec = float.Parse(parts[3]);
         }
 
         CreateTooltip(text, width, height, sec);
