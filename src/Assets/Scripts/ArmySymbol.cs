@@ -9,7 +9,7 @@ public class ArmySymbol : MonoBehaviour
     // Use this for initialization
     private void Awake()
     {
-        vec = new Vector2(0, 0);
+        barOffsetMax = new Vector2(0, 0);
     }
 
     public void UpdateData()
@@ -47,15 +47,15 @@ public class ArmySymbol : MonoBehaviour
         value = Mathf.Clamp(value, 0, 1);
         RectTransform rect = RectBar;
 
-        vec.x = -(130 - 130 * value);
-        vec.y = rect.offsetMax.y;
-        rect.offsetMax = vec;
+        barOffsetMax.x = -(130 - 130 * value);
+        barOffsetMax.y = rect.offsetMax.y;
+        rect.offsetMax = barOffsetMax;
     }
 
     public Text TextLabel;
     public Image Icon;
     public RectTransform RectBar;
 
-    private Vector2 vec;
+    private Vector2 barOffsetMax;
     private bool fadeout;
 }
