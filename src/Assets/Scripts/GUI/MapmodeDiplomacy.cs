@@ -58,18 +58,18 @@ public class MapmodeDiplomacy : Mapmode
         if (FractionColors == null)
             FractionColors = new List<Color>();
 
-        int mod = FractionColors.Count;
-        if (Fractions.Count > mod)
+        int colorCount = FractionColors.Count;
+        if (Fractions.Count > colorCount)
         {
-            for (int i = 0; i < Fractions.Count - mod; i++)
+            for (int i = 0; i < Fractions.Count - colorCount; i++)
             {
                 FractionColors.Add(Random.Range(0.2f, 1f) * Color.white);
             }
         }
-        mod = FractionColors.Count;
-        if (Fractions.Count < mod)
+        colorCount = FractionColors.Count;
+        if (Fractions.Count < colorCount)
         {
-            for (int i = 0; i < mod - Fractions.Count; i++)
+            for (int i = 0; i < colorCount - Fractions.Count; i++)
             {
                 FractionColors.RemoveAt(FractionColors.Count - 1);
             }
