@@ -30,8 +30,8 @@ public class PopupPeace : PopupGeneral {
         Target = target;
         MaxClaimableProvinces = 0;
         //Check maximum ClaimProvinces.
-        foreach(var pro in WorldController.Instance.GetOwnedProvinces_Internal(Target)) {
-            if(pro.ControlledBy == Player.Instance.Controlling) {
+        foreach(var province in WorldController.Instance.GetOwnedProvinces_Internal(Target)) {
+            if(province.ControlledBy == Player.Instance.Controlling) {
                 MaxClaimableProvinces++;
             }
         }
