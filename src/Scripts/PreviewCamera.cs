@@ -127,7 +127,7 @@ public class PreviewCamera : MonoBehaviour {
 			RenderTexRect = GetRenderTextureRect();
 		}
 
-		float targetAspect = (float) RenderTexRect.width / (float) RenderTexRect.height;
+		float targetAspect = RenderTexRect.width / RenderTexRect.height;
 
 		if(CameraInstance.aspect != targetAspect){
 			CameraInstance.aspect = targetAspect;
@@ -144,12 +144,12 @@ public class PreviewCamera : MonoBehaviour {
 				if(Input.GetMouseButton(0)){
 					//scroll mouse using GetMouseButton (as opposed to MouseDown) so that the scrolling will begin at the beginning of the scroll
 					Vector3 mousePos = Input.mousePosition - (Vector3)RenderTexRect.position;
-					Vector3 normalMousePos2= new Vector3(mousePos.x/RenderTexRect.width, mousePos.y/RenderTexRect.height, 0f);
+					Vector3 normalMousePos= new Vector3(mousePos.x/RenderTexRect.width, mousePos.y/RenderTexRect.height, 0f);
 
-					transform.position-=(CameraInstance.ViewportToWorldPoint(normalMousePos2) - firstMousePos);
+					transform.position-=(CameraInstance.ViewportToWorldPoint(normalMousePos) - firstMousePos);
 
 					//bounds
-					CurrentScrollDistance += (CameraInstance.ViewportToWorldPoint(normalMousePos2) - firstMousePos).magnitude;
+					CurrentScrollDistance += (CameraInstance.ViewportToWorldPoint(normalMousePos) - firstMousePos).magnitude;
 					//update framerate if camera is moving
 					if(CurrentScrollDistance > 0f){
 						Application.targetFrameRate = 30;
@@ -187,11 +187,11 @@ public class PreviewCamera : MonoBehaviour {
 				Vector3 renderPos = UICamera.Instance.CameraInstance.WorldToScreenPoint(renderPanel.transform.position);
 				Vector3 mousePos = Input.mousePosition - renderPos;
 
-				Vector3[] v = new Vector3[4];
-				renderPanel.GetComponent<RectTransform>().GetWorldCorners(v);
+				Vector3[] corners = new Vector3[4];
+				renderPanel.GetComponent<RectTransform>().GetWorldCorners(corners);
 
-				float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).x;
-				float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).y;
+				float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[0]).x;
+				float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[0]).y;
 
 				Vector3 normalMousePos= new Vector3(mousePos.x/width, mousePos.y/height, 0f);
 				Ray ray = CameraInstance.ViewportPointToRay(normalMousePos);
@@ -214,14 +214,13 @@ public class PreviewCamera : MonoBehaviour {
 
 			Vector3 renderPos = UICamera.Instance.CameraInstance.WorldToScreenPoint(renderPanel.transform.position);
 
-			Vector3[] v = new Vector3[4];
-			renderPanel.GetComponent<RectTransform>().GetWorldCorners(v);
+			Vector3[] corners = new Vector3[4];
+			renderPanel.GetComponent<RectTransform>().GetWorldCorners(corners);
 
-			float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).x;
-			float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(v[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(v[0]).y;
+			float width= UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[3]).x - UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[0]).x;
+			float height= UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[1]).y - UICamera.Instance.CameraInstance.WorldToScreenPoint(corners[0]).y;
 
-			Rect rect = new Rect(renderPos.x, renderPos.y, width, height);
-			return rect;
+			return new Rect(renderPos.x, renderPos.y, width, height);
 		}
 		return new Rect();
 	}
@@ -236,29 +235,29 @@ public class PreviewCamera : MonoBehaviour {
 		WorldController worldController= WorldController.Instance;
 		if(worldController!= null){
 			Province topmost=null;
-			Province leftmost=null;
-			Province downmost=null;
 			Province rightmost=null;
+			Province downmost=null;
+			Province leftmost=null;
 
 			foreach(Province province in worldController.Provinces){
 				if(topmost == null || province.transform.position.y > topmost.transform.position.y){
 					topmost = province;
 				}
-				if(leftmost == null || province.transform.position.x > leftmost.transform.position.x){
-					leftmost = province;
+				if(rightmost == null || province.transform.position.x > rightmost.transform.position.x){
+					rightmost = province;
 				}
 				if(downmost == null || province.transform.position.y < downmost.transform.position.y){
 					downmost = province;
 				}
-				if(rightmost == null || province.transform.position.x < rightmost.transform.position.x){
-					rightmost = province;
+				if(leftmost == null || province.transform.position.x < leftmost.transform.position.x){
+					leftmost = province;
 				}
 			}
 
-			float centerX = (rightmost.transform.position.x + leftmost.transform.position.x)/2;
+			float centerX = (leftmost.transform.position.x + rightmost.transform.position.x)/2;
 			float centerY = (topmost.transform.position.y + downmost.transform.position.y)/2;
 			ScrollCenter= new Vector3(centerX, centerY, transform.position.z);
-			MaxDistanceFromCenter= Mathf.Max(leftmost.transform.position.x - centerX, topmost.transform.position.y - centerY);
+			MaxDistanceFromCenter= Mathf.Max(rightmost.transform.position.x - centerX, topmost.transform.position.y - centerY);
 		}
 	}
 }

@@ -106,8 +106,7 @@ public class Can_Popups_Code : MonoBehaviour {
     }
     public static void CreatePopupRequest(DiplomaticMessage request) {
         Instance.gameObject.SetActive(true);
-        GameObject go = null;
-        go = Create(Instance.PrefabPopupContractRequest);
+        GameObject go = Create(Instance.PrefabPopupContractRequest);
         List<Nation> involved = new List<Nation>();
         involved.AddRange(request.RelatedContract.Members);
         if (!involved.Contains(request.Sender)) {
@@ -209,7 +208,7 @@ public class Can_Popups_Code : MonoBehaviour {
 
     private static GameObject Create(GameObject prefab) {
         bool fullscreenPopup = prefab.GetComponent<PopupGeneral>().FullscreenPopup;
-        var go = (GameObject)Instantiate(prefab);
+        var go = Instantiate(prefab);
         go.transform.SetParent(Instance.transform, !fullscreenPopup);
         go.transform.localScale = Vector3.one;
         go.transform.localPosition = Vector3.zero;

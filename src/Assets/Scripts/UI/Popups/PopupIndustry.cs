@@ -149,9 +149,9 @@ public class PopupIndustry : PopupGeneral
             //No lock
             if (LockedSlider == null)
             {
-                float temp = sA.normalizedValue;
+                float oldValueA = sA.normalizedValue;
                 sA.normalizedValue = 1f - changedSlider.normalizedValue - sB.normalizedValue;
-                sB.normalizedValue = 1f - changedSlider.normalizedValue - temp;
+                sB.normalizedValue = 1f - changedSlider.normalizedValue - oldValueA;
 
                 if (sA.normalizedValue + sB.normalizedValue + changedSlider.normalizedValue != 1f)
                 {
@@ -214,12 +214,12 @@ public class PopupIndustry : PopupGeneral
         Button[] buttons = new Button[] { this.BtnLockCivEco, this.BtnLockSupplies, this.BtnLockProduction };
         foreach (Button B in buttons)
         {
-            ColorBlock CBlockBtnCivEcoLock = B.colors;
-            CBlockBtnCivEcoLock.normalColor = this.LockBtnNormal;
-            CBlockBtnCivEcoLock.highlightedColor = this.LockBtnNormal;
-            CBlockBtnCivEcoLock.disabledColor = this.LockBtnNormal;
-            CBlockBtnCivEcoLock.pressedColor = this.LockBtnPressed;
-            B.colors = CBlockBtnCivEcoLock;
+            ColorBlock CBlock = B.colors;
+            CBlock.normalColor = this.LockBtnNormal;
+            CBlock.highlightedColor = this.LockBtnNormal;
+            CBlock.disabledColor = this.LockBtnNormal;
+            CBlock.pressedColor = this.LockBtnPressed;
+            B.colors = CBlock;
         }
 
         this.LockedSlider = null;
@@ -253,8 +253,7 @@ public class PopupIndustry : PopupGeneral
         this.BtnNeededSupplies.transform.Find("Text").GetComponent<Text>().text = this.NeededSuppliesIP.ToString("0.00");
         this.BtnNeededProduction.transform.Find("Text").GetComponent<Text>().text = this.NeededProductionIP.ToString("0.00");
 
-        float maxSupplySliderValue = MaxSupplySliderValue;
-        if (SliderSupplies.normalizedValue >= maxSupplySliderValue)
+        if (SliderSupplies.normalizedValue >= MaxSupplySliderValue)
         {
             SuppliesValue.text = SuppliesValue.text + " (max.)";
         }

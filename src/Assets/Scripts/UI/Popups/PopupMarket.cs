@@ -61,7 +61,7 @@ public class PopupMarket : PopupGeneral
 
         foreach(MarketOffer o in MarketController.Instance.Offers)
         {
-            GameObject go = (GameObject)Instantiate(PrefabMarketEntry);
+            GameObject go = Instantiate(PrefabMarketEntry);
             go.transform.SetParent(Grid.transform);
             go.transform.localScale = Vector3.one;
             go.GetComponent<MarketEntry>().LinkedOffer = o;
@@ -76,8 +76,7 @@ public class PopupMarket : PopupGeneral
         {
             foreach(ContractAlliance alliance in Player.Instance.Controlling.Diplomacy.GetActiveContracts<ContractAlliance>())
             {
-                ContractAlliance al = (ContractAlliance)alliance;
-                foreach(Nation n in al.Members)
+                foreach(Nation n in alliance.Members)
                 {
                     if (n != Player.Instance.Controlling && filteredNations.Contains(n) == false)
                         filteredNations.Add(n);
